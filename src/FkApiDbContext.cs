@@ -13,7 +13,7 @@ namespace Sage.PL.FK.Api.DAL
         {
             // Schema is never created or migrated from this context; the database must already
             // hold the mapped tables.
-            Database.SetInitializer(new NullDatabaseInitializer<FkApiDbContext>());
+            System.Data.Entity.Database.SetInitializer(new NullDatabaseInitializer<FkApiDbContext>());
         }
 
         /// <summary>

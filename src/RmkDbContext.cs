@@ -12,7 +12,7 @@ namespace Sage.PL.FK.Api.DAL
         {
             // EF will not create or migrate the schema; the billing plan tables and query shapes
             // must already exist.
-            Database.SetInitializer(new NullDatabaseInitializer<RmkDbContext>());
+            System.Data.Entity.Database.SetInitializer(new NullDatabaseInitializer<RmkDbContext>());
         }
 
         /// <summary>

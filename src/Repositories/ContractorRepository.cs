@@ -1,5 +1,4 @@
 using Sage.PL.FK.Api.BusinessLayer.Entities;
-using Sage.PL.FK.Api.BusinessLayer.Entities.Extensions;
 using Sage.PL.FK.Api.Interfaces.Repositories.Contractors;
 using Sage.PL.Common.SQL.DAL.Factories;
 using System;

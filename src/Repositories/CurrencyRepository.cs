@@ -1,5 +1,4 @@
 using Sage.PL.FK.Api.BusinessLayer.Entities;
-using Sage.PL.FK.Api.BusinessLayer.Interfaces;
 using Sage.PL.FK.Api.Dal;
 using Sage.PL.FK.Api.Interfaces.Repositories;
 using Sage.PL.Common.Application;

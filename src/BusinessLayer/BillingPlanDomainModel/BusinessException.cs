@@ -1,0 +1,8 @@
+using System;
+
+namespace Sage.PL.FK.Api.BusinessLayer.BillingPlanDomainModel
+{
+    public class BusinessException : Exception
+    {
+    }
+}

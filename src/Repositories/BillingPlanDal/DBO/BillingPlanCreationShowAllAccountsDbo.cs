@@ -1,0 +1,7 @@
+namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal.DBO
+{
+    public class BillingPlanCreationShowAllAccountsDbo
+    {
+        public bool Allow { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal.DBO
+{
+    public class BillingPlanInstallmentPeriodItemDbo : BillingPlanInstallmentPeriodItemBase
+    {
+    }
+}

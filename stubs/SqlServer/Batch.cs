@@ -1,0 +1,195 @@
+// Stand-in for SQL Server: runs a T-SQL batch on SQLite statement by statement, with T-SQL variables and stored procedures.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Data.Sqlite;
+
+namespace SqlServerStandIn
+{
+    internal sealed class Batch
+    {
+        private readonly SqliteConnection db;
+        private readonly SqliteTransaction tx;
+
+        public Batch(SqliteConnection db, SqliteTransaction tx)
+        {
+            this.db = db;
+            this.tx = tx;
+        }
+
+        /// <summary>The first result set of the batch.</summary>
+        public Result First { get; private set; }
+
+        /// <summary>Rows changed by the batch's INSERT, UPDATE and DELETE statements.</summary>
+        public int Changed { get; private set; }
+
+        public void Run(List<string> tokens, Dictionary<string, object> vars)
+        {
+            if (tokens.Count > 2 && (TSql.Is(tokens[0], "CREATE") || TSql.Is(tokens[0], "ALTER")) && tokens.Take(4).Any(x => TSql.Is(x, "PROC") || TSql.Is(x, "PROCEDURE")))
+            {
+                Store(tokens);
+                return;
+            }
+            var statements = TSql.Statements(tokens);
+            for (int k = 0; k < statements.Count; k++)
+            {
+                var s = statements[k];
+                string head = s[0].ToUpperInvariant();
+                bool assigns = s.Count > 2 && s[1][0] == '@' && s[2] == "=";
+                if (head is "EXEC" or "EXECUTE")
+                    Call(s.Skip(1).ToList(), vars);
+                else if (k == 0 && head != "(" && !TSql.Starters.Contains(head))
+                    Call(s, vars);
+                else if (head == "DECLARE")
+                {
+                    foreach (var d in TSql.Commas(s, 1, s.Count))
+                    {
+                        int eq = d.IndexOf("=");
+                        vars[d[0].Substring(1)] = eq < 0 ? DBNull.Value : Scalar(d.Skip(eq + 1), vars);
+                    }
+                }
+                else if (head == "SET")
+                {
+                    if (assigns)
+                        vars[s[1].Substring(1)] = Scalar(s.Skip(3), vars);
+                }
+                else if (head == "SELECT" && assigns)
+                    Assign(s, vars);
+                else if (!(head == "CREATE" && TSql.Is(s[1], "SCHEMA")))
+                    Statement(s, vars);
+            }
+        }
+
+        private static int TopLevel(List<string> s, string word)
+        {
+            for (int i = 0, depth = 0; i < s.Count; i++)
+            {
+                depth += s[i] == "(" ? 1 : s[i] == ")" ? -1 : 0;
+                if (depth == 0 && TSql.Is(s[i], word))
+                    return i;
+            }
+            return -1;
+        }
+
+        private void Statement(List<string> s, Dictionary<string, object> vars)
+        {
+            string head = s[0].ToUpperInvariant();
+            int into = head == "SELECT" ? TopLevel(s, "INTO") : -1;
+            if (into > 0)
+            {
+                string table = s[into + 1];
+                s.RemoveRange(into, 2);
+                s.InsertRange(0, table[0] == '#' ? new[] { "CREATE", "TEMP", "TABLE", table, "AS" } : new[] { "CREATE", "TABLE", table, "AS" });
+            }
+            else if ((head == "INSERT" && !TSql.Is(s[1], "INTO")) || (head == "DELETE" && !TSql.Is(s[1], "FROM")))
+                s.Insert(1, head == "INSERT" ? "INTO" : "FROM");
+            var t = TSql.Translate(s);
+            if (head == "CREATE" && (TSql.Is(t[1], "TABLE")))
+                t = TSql.Table(t);
+            var r = Execute(t, vars);
+            First ??= r;
+        }
+
+        private object Scalar(IEnumerable<string> expression, Dictionary<string, object> vars)
+        {
+            var r = Execute(TSql.Translate(expression.Prepend("SELECT").ToList()), vars);
+            return r.Rows.Count > 0 ? r.Rows[0][0] : DBNull.Value;
+        }
+
+        /// <summary>SELECT @a = x, @b = y FROM ...: the last row wins; with no row the variables keep their values.</summary>
+        private void Assign(List<string> s, Dictionary<string, object> vars)
+        {
+            int from = TopLevel(s, "FROM");
+            var items = TSql.Commas(s, 1, from < 0 ? s.Count : from);
+            var query = new List<string> { "SELECT" };
+            query.AddRange(items.SelectMany((item, i) => item.Skip(2).Prepend(i == 0 ? "" : ",")).Where(x => x != ""));
+            if (from > 0)
+                query.AddRange(s.Skip(from));
+            foreach (var row in Execute(TSql.Translate(query), vars).Rows)
+            {
+                for (int i = 0; i < items.Count; i++)
+                    vars[items[i][0].Substring(1)] = row[i];
+            }
+        }
+
+        private Result Execute(List<string> t, Dictionary<string, object> vars)
+        {
+            using var c = db.CreateCommand();
+            c.Transaction = tx;
+            c.CommandText = string.Join(" ", t);
+            foreach (var p in t.Where(x => x[0] == '@').Distinct())
+                c.Parameters.AddWithValue(p, vars.TryGetValue(p.Substring(1), out var v) ? v ?? DBNull.Value : DBNull.Value);
+            using var r = c.ExecuteReader();
+            var res = r.FieldCount > 0 ? Result.Load(r) : null;
+            if (TSql.Is(t[0], "INSERT") || TSql.Is(t[0], "UPDATE") || TSql.Is(t[0], "DELETE"))
+                Changed += Math.Max(0, r.RecordsAffected);
+            return res;
+        }
+
+        private SqliteCommand Command(string sql, params object[] values)
+        {
+            var c = db.CreateCommand();
+            c.Transaction = tx;
+            c.CommandText = sql;
+            for (int i = 0; i < values.Length; i++)
+                c.Parameters.AddWithValue("$" + i, values[i]);
+            return c;
+        }
+
+        /// <summary>CREATE PROCEDURE name @p type [= default], ... AS [BEGIN] body [END]: kept in the database.</summary>
+        private void Store(List<string> t)
+        {
+            int at = t.FindIndex(x => TSql.Is(x, "PROC") || TSql.Is(x, "PROCEDURE")) + 1;
+            if (t[at + 1] == ".")
+                at += 2;
+            int body = at + 1;
+            while (!TSql.Is(t[body], "AS"))
+                body = t[body] == "(" ? TSql.Close(t, body) + 1 : body + 1;
+            var parameters = t.GetRange(at + 1, body - at - 1).ToList();
+            if (parameters.Count > 0 && parameters[0] == "(" && TSql.Close(parameters, 0) == parameters.Count - 1)
+                parameters = parameters.GetRange(1, parameters.Count - 2);
+            var code = t.Skip(body + 1).ToList();
+            if (TSql.Is(code[0], "BEGIN") && TSql.Is(code[code.Count - 1], "END"))
+                code = code.GetRange(1, code.Count - 2);
+            using var create = Command("CREATE TABLE IF NOT EXISTS __procedures(name TEXT PRIMARY KEY, params TEXT, body TEXT)");
+            create.ExecuteNonQuery();
+            using var insert = Command("INSERT OR REPLACE INTO __procedures VALUES($0, $1, $2)", TSql.Name(t[at]).ToLowerInvariant(), string.Join(" ", parameters), string.Join(" ", code));
+            insert.ExecuteNonQuery();
+        }
+
+        /// <summary>Runs a procedure's body with the arguments (variables or literals, in order or by name) bound to its parameters.</summary>
+        private void Call(List<string> s, Dictionary<string, object> vars)
+        {
+            var t = TSql.Translate(s);
+            string paramText, bodyText;
+            using (var find = Command("SELECT params, body FROM __procedures WHERE name = $0", TSql.Name(t[0]).ToLowerInvariant()))
+            using (var r = find.ExecuteReader())
+            {
+                if (!r.Read())
+                    throw new InvalidOperationException("Could not find stored procedure '" + TSql.Name(t[0]) + "'.");
+                paramText = r.GetString(0);
+                bodyText = r.GetString(1);
+            }
+            var scope = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            var paramTokens = TSql.Tokens(paramText);
+            var parameters = TSql.Commas(paramTokens, 0, paramTokens.Count).Where(p => p.Count > 0).ToList();
+            foreach (var p in parameters)
+            {
+                int eq = p.IndexOf("=");
+                scope[p[0].Substring(1)] = eq < 0 ? DBNull.Value : Scalar(p.Skip(eq + 1).Where(x => !TSql.Is(x, "OUTPUT")), scope);
+            }
+            var args = TSql.Commas(t, 1, t.Count).Where(a => a.Count > 0).ToList();
+            for (int i = 0; i < args.Count; i++)
+            {
+                var a = args[i].Where(x => !TSql.Is(x, "OUTPUT") && !TSql.Is(x, "OUT")).ToList();
+                bool named = a.Count > 2 && a[0][0] == '@' && a[1] == "=";
+                string name = named ? a[0].Substring(1) : parameters[i][0].Substring(1);
+                var value = named ? a.Skip(2).ToList() : a;
+                scope[name] = value.Count == 1 && value[0][0] == '@'
+                    ? (vars.TryGetValue(value[0].Substring(1), out var v) ? v : DBNull.Value)
+                    : Scalar(value, vars);
+            }
+            Run(TSql.Tokens(bodyText), scope);
+        }
+    }
+}

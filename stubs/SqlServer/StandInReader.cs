@@ -1,0 +1,184 @@
+// Stand-in for SQL Server: the data reader over a buffered SQLite result, and the T-SQL functions SQLite lacks.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Globalization;
+using System.Linq;
+using Microsoft.Data.Sqlite;
+
+namespace SqlServerStandIn
+{
+    internal sealed class Result
+    {
+        public string[] Names;
+        public string[] Types;
+        public readonly List<object[]> Rows = new List<object[]>();
+
+        public static Result Load(SqliteDataReader r)
+        {
+            var res = new Result { Names = new string[r.FieldCount], Types = new string[r.FieldCount] };
+            for (int i = 0; i < r.FieldCount; i++)
+                res.Names[i] = r.GetName(i);
+            while (r.Read())
+            {
+                var row = new object[r.FieldCount];
+                r.GetValues(row);
+                if (res.Rows.Count == 0)
+                    for (int i = 0; i < row.Length; i++)
+                        res.Types[i] = r.GetDataTypeName(i);
+                res.Rows.Add(row);
+            }
+            return res;
+        }
+    }
+
+    public sealed class StandInReader : DbDataReader
+    {
+        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        private readonly Result result;
+        private int row = -1;
+        private bool closed;
+
+        internal StandInReader(Result result, int changed)
+        {
+            this.result = result ?? new Result { Names = new string[0], Types = new string[0] };
+            RecordsAffected = changed;
+        }
+
+        private object Raw(int i) => result.Rows[row][i];
+
+        public override int FieldCount => result.Names.Length;
+        public override bool HasRows => result.Rows.Count > 0;
+        public override bool IsClosed => closed;
+        public override int RecordsAffected { get; }
+        public override int Depth => 0;
+        public override object this[int ordinal] => GetValue(ordinal);
+        public override object this[string name] => GetValue(GetOrdinal(name));
+
+        public override bool Read() => ++row < result.Rows.Count;
+        public override bool NextResult() => false;
+        public override void Close() => closed = true;
+        public override IEnumerator GetEnumerator() => new DbEnumerator(this);
+
+        public override string GetName(int ordinal) => result.Names[ordinal];
+        public override int GetOrdinal(string name) =>
+            Array.FindIndex(result.Names, n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)) is var i and >= 0 ? i : throw new IndexOutOfRangeException(name);
+        public override string GetDataTypeName(int ordinal) => result.Types[ordinal] ?? "";
+
+        public override Type GetFieldType(int ordinal)
+        {
+            string t = GetDataTypeName(ordinal).Trim('[', ']').Split('(')[0].ToLowerInvariant();
+            return t switch
+            {
+                "int" => typeof(int),
+                "smallint" => typeof(short),
+                "tinyint" => typeof(byte),
+                "bigint" or "integer" => typeof(long),
+                "bit" => typeof(bool),
+                "decimal" or "numeric" or "money" => typeof(decimal),
+                "float" or "real" => typeof(double),
+                "datetime" or "datetime2" or "smalldatetime" or "date" => typeof(DateTime),
+                "uniqueidentifier" => typeof(Guid),
+                "blob" or "varbinary" => typeof(byte[]),
+                _ => typeof(string),
+            };
+        }
+
+        public override bool IsDBNull(int ordinal) => Raw(ordinal) is DBNull;
+        public override object GetValue(int ordinal) => IsDBNull(ordinal) ? DBNull.Value : To(Raw(ordinal), GetFieldType(ordinal));
+        public override int GetValues(object[] values)
+        {
+            int n = Math.Min(values.Length, FieldCount);
+            for (int i = 0; i < n; i++)
+                values[i] = GetValue(i);
+            return n;
+        }
+
+        private T Get<T>(int ordinal) => (T)To(Raw(ordinal), typeof(T));
+
+        public override bool GetBoolean(int ordinal) => Get<bool>(ordinal);
+        public override byte GetByte(int ordinal) => Get<byte>(ordinal);
+        public override char GetChar(int ordinal) => GetString(ordinal)[0];
+        public override DateTime GetDateTime(int ordinal) => Get<DateTime>(ordinal);
+        public override decimal GetDecimal(int ordinal) => Get<decimal>(ordinal);
+        public override double GetDouble(int ordinal) => Get<double>(ordinal);
+        public override float GetFloat(int ordinal) => Get<float>(ordinal);
+        public override Guid GetGuid(int ordinal) => Get<Guid>(ordinal);
+        public override short GetInt16(int ordinal) => Get<short>(ordinal);
+        public override int GetInt32(int ordinal) => Get<int>(ordinal);
+        public override long GetInt64(int ordinal) => Get<long>(ordinal);
+        public override string GetString(int ordinal) => Get<string>(ordinal);
+
+        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) =>
+            GetChunk((byte[])Raw(ordinal), dataOffset, buffer, bufferOffset, length);
+        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) =>
+            GetChunk(GetString(ordinal).ToCharArray(), dataOffset, buffer, bufferOffset, length);
+
+        private static long GetChunk<T>(T[] data, long offset, T[] buffer, int bufferOffset, int length)
+        {
+            if (buffer == null)
+                return data.Length;
+            int n = (int)Math.Max(0, Math.Min(length, data.Length - offset));
+            Array.Copy(data, offset, buffer, bufferOffset, n);
+            return n;
+        }
+
+        /// <summary>Converts a value as SQLite stores it (long, double, string, byte[]) to the type asked for.</summary>
+        internal static object To(object v, Type t)
+        {
+            if (v.GetType() == t)
+                return v;
+            if (t == typeof(DateTime))
+                return SqlFunctions.Parse(v);
+            if (t == typeof(Guid))
+                return v is byte[] b ? new Guid(b) : Guid.Parse((string)v);
+            if (t == typeof(bool))
+                return v is string s ? s == "1" || bool.Parse(s) : Convert.ToInt64(v, Inv) != 0;
+            if (t == typeof(string))
+                return v is double d ? d.ToString("R", Inv) : Convert.ToString(v, Inv);
+            return Convert.ChangeType(v, t, Inv);
+        }
+    }
+
+    internal static class SqlFunctions
+    {
+        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+        /// <summary>The one text form of a date: yyyy-MM-dd HH:mm:ss, with .fffffff only when there is a fraction.</summary>
+        public static string Text(DateTime d) =>
+            d.ToString(d.Ticks % TimeSpan.TicksPerSecond == 0 ? "yyyy-MM-dd HH:mm:ss" : "yyyy-MM-dd HH:mm:ss.fffffff", Inv);
+
+        public static DateTime Parse(object v)
+        {
+            string s = Convert.ToString(v, Inv).Trim();
+            return DateTime.TryParseExact(s, "yyyyMMdd", Inv, DateTimeStyles.None, out var d) ? d : DateTime.Parse(s, Inv);
+        }
+
+        private static object Date(object v, Func<DateTime, object> f) => v == null || v is DBNull ? null : f(Parse(v));
+
+        public static void Register(SqliteConnection c)
+        {
+            c.CreateFunction("getdate", () => Text(DateTime.Now));
+            c.CreateFunction("_dt", (object v) => Date(v, Text), true);
+            c.CreateFunction("_d", (object v) => Date(v, d => Text(d.Date)), true);
+            c.CreateFunction("year", (object v) => Date(v, d => (long)d.Year), true);
+            c.CreateFunction("month", (object v) => Date(v, d => (long)d.Month), true);
+            c.CreateFunction("day", (object v) => Date(v, d => (long)d.Day), true);
+            c.CreateFunction("eomonth", (object v) => Date(v, d => Text(new DateTime(d.Year, d.Month, 1).AddMonths(1).AddDays(-1))), true);
+            c.CreateFunction("datefromparts", (long y, long m, long d) => Text(new DateTime((int)y, (int)m, (int)d)), true);
+            c.CreateFunction("dateadd", (string part, long n, object v) => Date(v, d => Text(part switch
+            {
+                "year" or "yy" or "yyyy" => d.AddYears((int)n),
+                "month" or "mm" or "m" => d.AddMonths((int)n),
+                "day" or "dd" or "d" => d.AddDays(n),
+                "hour" or "hh" => d.AddHours(n),
+                "minute" or "mi" or "n" => d.AddMinutes(n),
+                "second" or "ss" or "s" => d.AddSeconds(n),
+                _ => throw new NotSupportedException("DATEADD " + part),
+            })), true);
+            c.CreateFunction("str", (object v) => v == null || v is DBNull ? null : Math.Round(Convert.ToDouble(v, Inv)).ToString("0", Inv).PadLeft(10), true);
+            c.CreateFunction("concat", (object[] a) => string.Concat(a.Select(v => v is DBNull || v == null ? "" : v is double d ? d.ToString("R", Inv) : Convert.ToString(v, Inv))), true);
+        }
+    }
+}
