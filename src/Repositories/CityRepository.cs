@@ -30,18 +30,22 @@ namespace Sage.PL.FK.Api.DAL.Repositories
 
         public void Save(City city)
         {
-            throw new System.NotImplementedException();
+            int index = Cities.FindIndex(x => x.Id == city.Id);
+            if (index >= 0)
+                Cities[index] = city;
+            else
+                Cities.Add(city);
         }
 
         public void Remove(City city)
         {
-            throw new System.NotImplementedException();
+            RemoveByID(city.Id);
         }
 
 
         public void RemoveByID(int Id)
         {
-            throw new System.NotImplementedException();
+            Cities.RemoveAll(x => x.Id == Id);
         }
     }
 }

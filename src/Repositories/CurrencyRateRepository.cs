@@ -42,7 +42,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
         public void Save(IEnumerable<CurrencyRate> currencyRates)
         {
             var modifiedRates = new List<int>();
-            var addedRates = new List<int>();
+            var addedRates = new List<CurrencyRate>();
             using (var scope = new TransactionScope(TransactionScopeOption.Required))
             {
                 using (var context = new AccountancyDbContext())
@@ -66,9 +66,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                         else if (!context.CurrencyRates.Any(x => x.Date == itemToSave.Date && x.Currency == itemToSave.Currency && x.Remarks == itemToSave.Remarks))
                         {
                             context.CurrencyRates.Add(itemToSave);
-                            // Id is read before SaveChanges, so for a new entity it is still the
-                            // unsaved value rather than the database key.
-                            addedRates.Add(itemToSave.Id);
+                            addedRates.Add(itemToSave);
                         }
                     }               
                     
@@ -76,7 +74,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                 }
                 // Subscribers are told only once the whole transaction finishes, so they never see
                 // rates that a caller's outer scope later rolls back.
-                Transaction.Current.TransactionCompleted += (sender, e) => eventAggregator.GetEvent<CompositePresentationEvent<CurrencyRateModifiedEvent>>().Publish(new CurrencyRateModifiedEvent(addedRates, modifiedRates, new List<int>()));
+                Transaction.Current.TransactionCompleted += (sender, e) => eventAggregator.GetEvent<CompositePresentationEvent<CurrencyRateModifiedEvent>>().Publish(new CurrencyRateModifiedEvent(addedRates.Select(x => x.Id).ToList(), modifiedRates, new List<int>()));
 
                 scope.Complete();
             }
