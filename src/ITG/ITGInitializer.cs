@@ -115,7 +115,7 @@ namespace Sage.PL.FK.Api.DAL.ITG
             {
                 // A failed or half-opened object is released here so the COM reference is not
                 // leaked; the exception is then rethrown to the caller.
-                if (obj != null)
+                if (obj != null && Marshal.IsComObject(obj))
                 {
                     Marshal.ReleaseComObject(obj);
                 }
@@ -131,7 +131,10 @@ namespace Sage.PL.FK.Api.DAL.ITG
 
             if (itg != null)
             {
-                Marshal.ReleaseComObject(itg);
+                if (Marshal.IsComObject(itg))
+                {
+                    Marshal.ReleaseComObject(itg);
+                }
                 itg = null;
             }
 

@@ -28,6 +28,7 @@ namespace MXDokFKForte
         public string Server { get; private set; }
         public string Database { get; private set; }
         public string User { get; private set; }
+        public string Password { get; private set; }
         public List<PDokumentClass> Documents { get; } = new List<PDokumentClass>();
 
         public void Open(string openParam, string user, string password)
@@ -47,6 +48,7 @@ namespace MXDokFKForte
             Server = ok ? server : null;
             Database = ok ? database : null;
             User = ok ? user : null;
+            Password = ok ? password : null;
             if (!ok && ErrorMode == ErrorModeType.ErrorModeException) throw new InvalidOperationException(ErrorDesc);
         }
 

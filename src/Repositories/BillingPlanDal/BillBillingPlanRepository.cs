@@ -128,9 +128,8 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                                          }))
                         {
                             // kwotaTworz repeats the per-plan subquery sum on every row of the
-                            // group. Summing the group therefore adds that total once per row:
-                            // with 3 rows and a total of 300 it adds 900.
-                            kwotaTworz += group.Sum(x => x.kwotaTworz);
+                            // group, so it is taken once per group.
+                            kwotaTworz += group.First().kwotaTworz;
                             posNr++;
 
                             var first = group.First();
@@ -243,7 +242,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                         foreach (var group in billingIdsWithoutDocs.GroupBy(x =>
                                      new { x.BillingPlanId }))
                         {
-                            kwotaTworz += group.Sum(x => x.kwotaTworz);
+                            kwotaTworz += group.First().kwotaTworz;
                             posNr++;
 
                             BillingPlanInstallmentPeriodItemForBillingBaseWithoutDocument first = group.First();
@@ -370,7 +369,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                         int dokRozliczRokId = this.dateProvider.GetCurrentYearId();
 
                         UpdateBillingPlanTablesWithBillingDocument(
-                            installmentPeriod,
+                            periodStart,
                             result,
                             dokRozliczId,
                             dokRozliczRokId,
@@ -383,7 +382,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 {
                     // The COM document is released on every path, including early returns and
                     // exceptions.
-                    if (dok != null)
+                    if (dok != null && Marshal.IsComObject(dok))
                     {
                         Marshal.ReleaseComObject(dok);
                     }
