@@ -10,6 +10,7 @@ namespace SqlServerStandIn
     {
         private readonly SqliteConnection db;
         private readonly SqliteTransaction tx;
+        private readonly List<string> temps = new List<string>();
 
         public Batch(SqliteConnection db, SqliteTransaction tx)
         {
@@ -78,14 +79,20 @@ namespace SqlServerStandIn
             if (into > 0)
             {
                 string table = s[into + 1];
+                if (table[0] == '#')
+                    temps.Add(table);
                 s.RemoveRange(into, 2);
                 s.InsertRange(0, table[0] == '#' ? new[] { "CREATE", "TEMP", "TABLE", table, "AS" } : new[] { "CREATE", "TABLE", table, "AS" });
             }
             else if ((head == "INSERT" && !TSql.Is(s[1], "INTO")) || (head == "DELETE" && !TSql.Is(s[1], "FROM")))
                 s.Insert(1, head == "INSERT" ? "INTO" : "FROM");
             var t = TSql.Translate(s);
-            if (head == "CREATE" && (TSql.Is(t[1], "TABLE")))
+            if (head == "CREATE" && TSql.Is(t[1], "TABLE"))
+            {
                 t = TSql.Table(t);
+                if (s[2][0] == '#')
+                    temps.Add(s[2]);
+            }
             var r = Execute(t, vars);
             First ??= r;
         }
@@ -157,7 +164,10 @@ namespace SqlServerStandIn
             insert.ExecuteNonQuery();
         }
 
-        /// <summary>Runs a procedure's body with the arguments (variables or literals, in order or by name) bound to its parameters.</summary>
+        /// <summary>
+        /// Runs a procedure's body with the arguments (variables or literals, in order or by name) bound to its
+        /// parameters. Temp tables that the body creates are dropped when it ends, as in SQL Server.
+        /// </summary>
         private void Call(List<string> s, Dictionary<string, object> vars)
         {
             var t = TSql.Translate(s);
@@ -189,7 +199,14 @@ namespace SqlServerStandIn
                     ? (vars.TryGetValue(value[0].Substring(1), out var v) ? v : DBNull.Value)
                     : Scalar(value, vars);
             }
+            int known = temps.Count;
             Run(TSql.Tokens(bodyText), scope);
+            foreach (var table in temps.Skip(known).ToList())
+            {
+                using var drop = Command("DROP TABLE IF EXISTS temp.\"" + table + "\"");
+                drop.ExecuteNonQuery();
+                temps.Remove(table);
+            }
         }
     }
 }

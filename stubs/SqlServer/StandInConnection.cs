@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -29,7 +30,7 @@ namespace SqlServerStandIn
         internal SqliteConnection Inner { get; private set; }
         internal StandInTransaction Current { get; set; }
 
-        public override string ConnectionString { get; set; } = "Data Source=" + DatabasePath + ";Pooling=False";
+        public override string ConnectionString { get; set; } = new SqliteConnectionStringBuilder { DataSource = DatabasePath, Pooling = false }.ToString();
         public override string Database => Path.GetFileNameWithoutExtension(DatabasePath);
         public override string DataSource => DatabasePath;
         public override string ServerVersion => "11.00.0000";
@@ -179,7 +180,7 @@ namespace SqlServerStandIn
             bool b => b ? 1L : 0L,
             Enum e => Convert.ToInt64(e, CultureInfo.InvariantCulture),
             decimal m => (double)m,
-            string s when s.Length == 8 && DateTime.TryParseExact(s, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) => SqlFunctions.Text(d),
+            string s when s.Length == 8 && s.All(char.IsDigit) && SqlFunctions.TryParse(s, out var d) => SqlFunctions.Text(d),
             _ => v,
         };
     }

@@ -149,11 +149,12 @@ namespace SqlServerStandIn
         public static string Text(DateTime d) =>
             d.ToString(d.Ticks % TimeSpan.TicksPerSecond == 0 ? "yyyy-MM-dd HH:mm:ss" : "yyyy-MM-dd HH:mm:ss.fffffff", Inv);
 
-        public static DateTime Parse(object v)
-        {
-            string s = Convert.ToString(v, Inv).Trim();
-            return DateTime.TryParseExact(s, "yyyyMMdd", Inv, DateTimeStyles.None, out var d) ? d : DateTime.Parse(s, Inv);
-        }
+        public static DateTime Parse(object v) =>
+            TryParse(Convert.ToString(v, Inv), out var d) ? d : throw new FormatException("Not a date: " + v);
+
+        /// <summary>Reads yyyyMMdd (style 112) and the ISO forms (style 121, with or without time and fraction).</summary>
+        public static bool TryParse(string s, out DateTime d) =>
+            DateTime.TryParseExact(s.Trim(), "yyyyMMdd", Inv, DateTimeStyles.None, out d) || DateTime.TryParse(s.Trim(), Inv, DateTimeStyles.None, out d);
 
         private static object Date(object v, Func<DateTime, object> f) => v == null || v is DBNull ? null : f(Parse(v));
 
@@ -164,7 +165,6 @@ namespace SqlServerStandIn
             c.CreateFunction("_d", (object v) => Date(v, d => Text(d.Date)), true);
             c.CreateFunction("year", (object v) => Date(v, d => (long)d.Year), true);
             c.CreateFunction("month", (object v) => Date(v, d => (long)d.Month), true);
-            c.CreateFunction("day", (object v) => Date(v, d => (long)d.Day), true);
             c.CreateFunction("eomonth", (object v) => Date(v, d => Text(new DateTime(d.Year, d.Month, 1).AddMonths(1).AddDays(-1))), true);
             c.CreateFunction("datefromparts", (long y, long m, long d) => Text(new DateTime((int)y, (int)m, (int)d)), true);
             c.CreateFunction("dateadd", (string part, long n, object v) => Date(v, d => Text(part switch
@@ -172,9 +172,6 @@ namespace SqlServerStandIn
                 "year" or "yy" or "yyyy" => d.AddYears((int)n),
                 "month" or "mm" or "m" => d.AddMonths((int)n),
                 "day" or "dd" or "d" => d.AddDays(n),
-                "hour" or "hh" => d.AddHours(n),
-                "minute" or "mi" or "n" => d.AddMinutes(n),
-                "second" or "ss" or "s" => d.AddSeconds(n),
                 _ => throw new NotSupportedException("DATEADD " + part),
             })), true);
             c.CreateFunction("str", (object v) => v == null || v is DBNull ? null : Math.Round(Convert.ToDouble(v, Inv)).ToString("0", Inv).PadLeft(10), true);

@@ -1,7 +1,6 @@
 // Stand-in for SQL Server: translates the T-SQL this project sends into SQLite, token by token.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -23,10 +22,12 @@ namespace SqlServerStandIn
 
         private static readonly HashSet<string> StringFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "LTRIM", "RTRIM", "STR", "CONCAT", "REPLACE", "SUBSTRING", "UPPER", "LOWER", "LEFT", "RIGHT",
+            "LTRIM", "RTRIM", "STR", "CONCAT", "REPLACE",
         };
 
-        private static readonly Regex IsoDate = new Regex(@"^'\d{4}-\d\d-\d\d( \d\d:\d\d(:\d\d(\.\d+)?)?)?'$");
+        private static readonly Regex GuidLiteral = new Regex(@"^'[0-9a-fA-F]{8}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{12}'$");
+
+        private static readonly Regex DateLiteral = new Regex(@"^'(\d{8}|\d{4}-\d\d-\d\d( \d\d:\d\d(:\d\d(\.\d+)?)?)?)'$");
 
         public static bool Is(string token, string word) => string.Equals(token, word, StringComparison.OrdinalIgnoreCase);
 
@@ -79,7 +80,7 @@ namespace SqlServerStandIn
                 }
                 else if (char.IsLetter(c) || c == '_' || c == '#' || c == '@')
                 {
-                    while (j < s.Length && (char.IsLetterOrDigit(s[j]) || s[j] == '_' || s[j] == '#' || s[j] == '@' || s[j] == '$'))
+                    while (j < s.Length && (char.IsLetterOrDigit(s[j]) || s[j] == '_' || s[j] == '#' || s[j] == '@'))
                         j++;
                 }
                 else if (j < s.Length && (s.Substring(i, 2) is "<=" or ">=" or "<>" or "!=" or "||"))
@@ -194,8 +195,10 @@ namespace SqlServerStandIn
                     t.Add("\"" + x + "\"");
                 else if (x[0] == '@')
                     t.Add(x.ToLowerInvariant());
-                else if (IsIsoDate(x))
-                    t.Add("'" + SqlFunctions.Text(SqlFunctions.Parse(x.Trim('\''))) + "'");
+                else if (x[0] == '\'' && DateLiteral.IsMatch(x) && SqlFunctions.TryParse(x.Trim('\''), out var d))
+                    t.Add("'" + SqlFunctions.Text(d) + "'");
+                else if (GuidLiteral.IsMatch(x))
+                    t.Add(x.ToLowerInvariant());
                 else
                     t.Add(x);
             }
@@ -220,9 +223,9 @@ namespace SqlServerStandIn
                         type = t.GetRange(a + 1, c - a - 1);
                     }
                     t.RemoveRange(i, c - i + 1);
-                    t.InsertRange(i, Convert(type, value));
+                    t.InsertRange(i, Conversion(type, value));
                 }
-                else if (call && (u is "DATEADD" or "DATEDIFF" or "DATEPART"))
+                else if (call && u == "DATEADD")
                 {
                     t[i + 2] = "'" + t[i + 2].ToLowerInvariant() + "'";
                 }
@@ -234,7 +237,7 @@ namespace SqlServerStandIn
                 {
                     int c = Close(t, i);
                     string prev = i > 0 ? t[i - 1] : "", next = c + 1 < t.Count ? t[c + 1] : "";
-                    if (SetOps.Contains(prev) || (SetOps.Contains(next) && !Is(next, "ALL")) || (prev == "(" && next == ")"))
+                    if (SetOps.Contains(prev) || ((prev is "" or "(") && (next is "" or ")" || SetOps.Contains(next))))
                     {
                         t.RemoveAt(c);
                         t.RemoveAt(i--);
@@ -247,8 +250,6 @@ namespace SqlServerStandIn
             }
             return t;
         }
-
-        private static bool IsIsoDate(string x) => x[0] == '\'' && IsoDate.IsMatch(x);
 
         private static int Depth(List<string> t, int open, int at)
         {
@@ -277,7 +278,7 @@ namespace SqlServerStandIn
             return false;
         }
 
-        private static IEnumerable<string> Convert(List<string> type, List<string> value)
+        private static IEnumerable<string> Conversion(List<string> type, List<string> value)
         {
             string name = Name(type[0]).ToLowerInvariant();
             var v = value.ToArray();
