@@ -211,7 +211,7 @@ GO
 -- EDP exceptions
 
 CREATE TABLE FK.TABEXC (
-    id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     rokId INT NOT NULL,
     dokId INT NOT NULL,
     kategoria INT NOT NULL,
@@ -372,4 +372,88 @@ GO
 CREATE PROCEDURE FK.RMK_SetBillingPlanWithoutDocumentState @billingPlanId UNIQUEIDENTIFIER, @state TINYINT
 AS
 UPDATE FK.RMK_RozliczeniaMiedzyokrBezDokumentu SET stan = @state WHERE BillingPlanId = @billingPlanId
+GO
+
+-- Accounts and records of documents
+
+-- One row per account of a year: a synthetic account has poz1..poz5 0, an analytic one of level n has
+-- its positions 1..n set and the deeper ones 0. slownik 1: the account's positions come from a
+-- dictionary (e.g. contractors), so there can be very many of them.
+CREATE TABLE FK.konta (
+    rokId SMALLINT NOT NULL,
+    synt INT NOT NULL,
+    poz1 INT NOT NULL DEFAULT 0,
+    poz2 INT NOT NULL DEFAULT 0,
+    poz3 INT NOT NULL DEFAULT 0,
+    poz4 INT NOT NULL DEFAULT 0,
+    poz5 INT NOT NULL DEFAULT 0,
+    nazwa VARCHAR(100) NULL,
+    slownik BIT NOT NULL DEFAULT 0,
+    PRIMARY KEY (rokId, synt, poz1, poz2, poz3, poz4, poz5)
+)
+GO
+
+-- Each account with the names of the accounts on its path, level by level.
+CREATE VIEW FK.kontaNazwy
+AS
+SELECT k.rokId, k.synt AS Synt, k.poz1 AS Lvl1, k.poz2 AS Lvl2, k.poz3 AS Lvl3, k.poz4 AS Lvl4, k.poz5 AS Lvl5, k.slownik,
+    k0.nazwa AS SyntName, k1.nazwa AS NameLvl1, k2.nazwa AS NameLvl2, k3.nazwa AS NameLvl3, k4.nazwa AS NameLvl4, k5.nazwa AS NameLvl5
+FROM FK.konta k
+LEFT JOIN FK.konta k0 ON k0.rokId = k.rokId AND k0.synt = k.synt AND k0.poz1 + k0.poz2 + k0.poz3 + k0.poz4 + k0.poz5 = 0
+LEFT JOIN FK.konta k1 ON k1.rokId = k.rokId AND k1.synt = k.synt AND k1.poz1 = k.poz1 AND k1.poz2 + k1.poz3 + k1.poz4 + k1.poz5 = 0
+LEFT JOIN FK.konta k2 ON k2.rokId = k.rokId AND k2.synt = k.synt AND k2.poz1 = k.poz1 AND k2.poz2 = k.poz2 AND k2.poz3 + k2.poz4 + k2.poz5 = 0
+LEFT JOIN FK.konta k3 ON k3.rokId = k.rokId AND k3.synt = k.synt AND k3.poz1 = k.poz1 AND k3.poz2 = k.poz2 AND k3.poz3 = k.poz3 AND k3.poz4 + k3.poz5 = 0
+LEFT JOIN FK.konta k4 ON k4.rokId = k.rokId AND k4.synt = k.synt AND k4.poz1 = k.poz1 AND k4.poz2 = k.poz2 AND k4.poz3 = k.poz3 AND k4.poz4 = k.poz4 AND k4.poz5 = 0
+LEFT JOIN FK.konta k5 ON k5.rokId = k.rokId AND k5.synt = k.synt AND k5.poz1 = k.poz1 AND k5.poz2 = k.poz2 AND k5.poz3 = k.poz3 AND k5.poz4 = k.poz4 AND k5.poz5 = k.poz5
+GO
+
+-- Records of the documents in FK.dokumenty: side (strona 1 Wn, 0 Ma), account, amount, description.
+-- idDlaRozliczen identifies the record for settlements (the billing plans' zapisTworzIdDlaRozliczen).
+CREATE TABLE FK.zapisy (
+    id INT NOT NULL,
+    rokId SMALLINT NOT NULL,
+    dokId INT NOT NULL,
+    idDlaRozliczen INT NOT NULL,
+    strona SMALLINT NOT NULL,
+    synt INT NOT NULL,
+    poz1 INT NOT NULL DEFAULT 0,
+    poz2 INT NOT NULL DEFAULT 0,
+    poz3 INT NOT NULL DEFAULT 0,
+    poz4 INT NOT NULL DEFAULT 0,
+    poz5 INT NOT NULL DEFAULT 0,
+    kwota FLOAT NOT NULL,
+    opis VARCHAR(255) NULL,
+    PRIMARY KEY (id, rokId)
+)
+GO
+
+-- The synthetic accounts of a year whose records create billing plans.
+CREATE TABLE FK.RMK_BillingPlanAccounts (
+    Id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    YearId SMALLINT NOT NULL,
+    Synt INT NOT NULL
+)
+GO
+
+-- Installments of the plans in the preview: one row per plan, month and correction flag, sides as the
+-- plan's strona. Id is the plan id of SqlResources.BillingPlanPreviewDocs (the plan's lowest row Id).
+CREATE VIEW FK.RMK_BillingPlanPreviewInstallments
+AS
+SELECT p.Id, r.data AS Date, r.korekta AS IsCorrection, SUM(r.kwota) AS Cost, CAST(r.strona AS INT) AS Side,
+    CAST(CASE WHEN MAX(r.dokRozliczId) IS NULL THEN 0 ELSE 1 END AS BIT) AS IsBilled,
+    MAX(r.dokRozliczId) AS BillingDocumentId, MAX(r.dokRozliczRokId) AS BillingDocumentYearId
+FROM FK.rozliczeniaMiedzyokr r
+JOIN (SELECT MIN(Id) AS Id, dokTworzId, dokTworzRokId, zapisTworzIdDlaRozliczen FROM FK.rozliczeniaMiedzyokr
+    GROUP BY dokTworzId, dokTworzRokId, zapisTworzIdDlaRozliczen) p
+    ON p.dokTworzId = r.dokTworzId AND p.dokTworzRokId = r.dokTworzRokId AND p.zapisTworzIdDlaRozliczen = r.zapisTworzIdDlaRozliczen
+GROUP BY p.Id, r.data, r.korekta, r.strona
+GO
+
+CREATE VIEW FK.RMK_BillingPlanPreviewInstallmentsWithoutDocument
+AS
+SELECT BillingPlanId, data AS Date, korekta AS IsCorrection, SUM(kwota) AS Cost, CAST(strona AS INT) AS Side,
+    CAST(CASE WHEN MAX(dokRozliczId) IS NULL THEN 0 ELSE 1 END AS BIT) AS IsBilled,
+    MAX(dokRozliczId) AS BillingDocumentId, MAX(dokRozliczRokId) AS BillingDocumentYearId
+FROM FK.RMK_RozliczeniaMiedzyokrBezDokumentu
+GROUP BY BillingPlanId, data, korekta, strona
 GO
