@@ -97,7 +97,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
         {
             using (var context = new FkApiDbContext())
             {
-                return context.Set<EDPExceptionDTO>();
+                return context.Set<EDPExceptionDTO>().ToList().AsQueryable();
             }
         }
 

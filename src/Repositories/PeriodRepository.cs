@@ -114,14 +114,14 @@ namespace Sage.PL.FK.Api.DAL.Repositories
             using (FkApiDbContext context = new FkApiDbContext())
             {
                 // The variables stay NULL when no year contains the first day of the month, so one
-                // row of nulls is still returned. The column names come from KeyValueDTO positions
-                // and are unnamed here.
+                // row of nulls is still returned. The columns are named after the KeyValueDTO
+                // properties, because SqlQuery maps them by name.
                 var sql = @"
                     DECLARE @id INT
                     DECLARE @yearName VARCHAR(13)
                     SELECT @id = [rokId], @yearName = [katalog] FROM [fk].[FROK]
                     WHERE [poczatek] <= CAST(datefromparts(@year, @month, 1) as datetime) AND [koniec] >= CAST(datefromparts(@year, @month, 1) as datetime)
-                    SELECT @id, @yearName";
+                    SELECT @id AS Id, @yearName AS Name";
 
                 return context.Database.SqlQuery<KeyValueDTO>(sql, new System.Data.SqlClient.SqlParameter("year", year), new System.Data.SqlClient.SqlParameter("month", month)).FirstOrDefault();
             }

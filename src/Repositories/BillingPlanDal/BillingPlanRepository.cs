@@ -578,7 +578,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 var firstItem = periodItem.FirstOrDefault();
                 int? dokRozliczId = firstItem.dokRozliczId;
                 short? dokRozliczRokId = firstItem.dokRozliczRokId;
-                int? dokTworzId = firstItem.dokRozliczId;
+                int? dokTworzId = firstItem.zapisRozliczIdDlaRozliczen;
                 List<BillingPlanInstallmentPeriodItem> periodItems = periodItem.Select(
                     x => new BillingPlanInstallmentPeriodItem(
                         new DocumentAccount(new int[]
