@@ -1,9 +1,6 @@
-using Sage.PL.FK.Api.BusinessLayer.BillingPlanDomainModel;
-using System;
-
 namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal.DBO
 {
-    public class BillingPlanPreviewDocDbo : BillingPlanTreeDocBase
+    public class BillingPlanPreviewDocDbo : BillingPlanPreviewDocBase
     {
         public int Id { get; set; }
         public string DocumentDescription { get; set; }
@@ -13,14 +10,5 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal.DBO
         public int? dokTworzId { get; set; }
         public short? dokTworzRokId { get; set; }
         public int? zapisTworzIdDlaRozliczen { get; set; }
-        public double Amount { get; set; }
-        public double? CorrectionCost { get; set; }
-        public bool? IsBilled { get; set; }
-        public double? HaveBO { get; set; }
-        public double? DueBO { get; set; }
-        public DocumentSideEnum Side { get; set; }
-        public int State { get; set; }
-        public DateTime? DocumentDate { get; set; }
-        public int DimensioningStatus { get; set; }
     }
 }
