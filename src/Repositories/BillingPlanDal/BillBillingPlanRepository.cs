@@ -219,7 +219,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                                     ref dok,
                                     posNr,
                                     strona,
-                                    item.strona,
+                                    item.strona == 1 ? Consts.HaveSide : Consts.DueSide,
                                     hasAdditionalAutomaticRecords,
                                     dimensionedItemsForDocumentCreation);
                             }
@@ -312,7 +312,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                                     ref dok,
                                     posNr,
                                     strona,
-                                    item.strona,
+                                    item.strona == 1 ? Consts.HaveSide : Consts.DueSide,
                                     hasAdditionalAutomaticRecords,
                                     dimensionedItemsForDocumentCreation);
                             }
@@ -419,13 +419,13 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
             }
 
             // Rows without a creation document are keyed by BillingPlanId alone, so the update
-            // filters on the GUID and the date.
+            // filters on the GUID, the date and korekta = 0.
             foreach ((int zapisTworzIdDlaRozliczen, _, _, Guid billingPlanId) in billingIdsWithoutDocs)
             {
                 var query =
                     "UPDATE [FK].[RMK_RozliczeniaMiedzyokrBezDokumentu] " +
                     $"SET zapisRozliczIdDlaRozliczen = {zapisTworzIdDlaRozliczen}, dokRozliczBufor = 1, dokRozliczId = {dokRozliczId}, dokRozliczRokId = {dokRozliczRokId} " +
-                    $"WHERE data = cast('{installmentPeriod:yyyyMMdd}' as smallDateTime) AND BillingPlanId = '{billingPlanId}'";
+                    $"WHERE data = cast('{installmentPeriod:yyyyMMdd}' as smallDateTime) AND BillingPlanId = '{billingPlanId}' AND korekta = 0";
 
                 dbContext.Database.ExecuteSqlCommand(query);
             }
