@@ -65,7 +65,7 @@ namespace Sage.PL.FK.Api.DAL.Tests
         }
 
         [Fact]
-        public void DeletedRates_AreRemoved_OnlyDeletionByIdAnnouncesEveryIdGiven()
+        public void DeletedRates_AreRemoved_OnlyDeletionByIdAnnouncesEveryIdGiven_AndNoIdIsGivenAgain()
         {
             TestDatabase.Reset(Rates);
 
@@ -76,6 +76,10 @@ namespace Sage.PL.FK.Api.DAL.Tests
             Assert.Equal(new[] { 3 }, repository.GetByIds(new[] { 1, 2, 3 }).Select(x => x.Id));
             Assert.Equal(new[] { 2, 9 }, events.Single().Deleted);
             Assert.Empty(events.Single().Added);
+
+            repository.Delete(new[] { 3 });
+            repository.Save(new[] { new CurrencyRate { Date = new DateTime(2024, 3, 4), Currency = "EUR", BuyingRate = 4.2m } });
+            Assert.Equal(new[] { 4 }, events.Last().Added);
         }
 
         [Fact]

@@ -60,9 +60,9 @@ namespace Sage.PL.FK.Api.DAL.Tests
         [Fact]
         public void RegistryDefinitions_AreTheUnblockedOnesByKindTypeAndName()
         {
-            TestDatabase.Reset("INSERT INTO FK.defRej VALUES (1, 'Zakup', 0, 1, 0, 0), (2, 'Sprzedaż', 0, 0, 1, 0), (3, 'Środki', 1, 0, 0, 0), (4, 'Blokowany', 0, 0, 0, 1), (5, 'Eksport', 0, 0, 0, 0)");
+            TestDatabase.Reset("INSERT INTO FK.defRej VALUES (1, 'Zakup', 0, 1, 0, 0), (2, 'Sprzedaż', 0, 0, 1, 0), (3, 'Środki', 1, 0, 0, 0), (4, 'Blokowany', 0, 0, 0, 1), (5, 'Eksport', 0, 0, 0, 0), (6, 'zakupy krajowe', 0, 0, 0, 0), (7, 'Środki trwałe', 0, 0, 0, 0)");
 
-            Assert.Equal(new[] { "5 0 0 False", "2 0 0 True", "1 0 1 False", "3 1 0 False" }, new RegistryRepository().GetAllRegistryDefinitions().Select(x => $"{x.Id} {x.RegistryKind} {x.RegistryType} {x.Conditional}"));
+            Assert.Equal(new[] { "5 0 0 False", "2 0 0 True", "7 0 0 False", "6 0 0 False", "1 0 1 False", "3 1 0 False" }, new RegistryRepository().GetAllRegistryDefinitions().Select(x => $"{x.Id} {x.RegistryKind} {x.RegistryType} {x.Conditional}"));
         }
 
         [Fact]

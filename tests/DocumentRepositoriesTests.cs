@@ -74,7 +74,7 @@ namespace Sage.PL.FK.Api.DAL.Tests
             Assert.Equal(NumberingTemplateType.byMonth, repository.GetNumberingTemplateType(2024, "RK"));
             Assert.Equal(NumberingTemplateType.byMonth, repository.GetNumberingTemplateType(2024, "KP"));
             Assert.Equal(NumberingTemplateType.byMonth, repository.GetNumberingTemplateType(2023, "FZ"));
-            Assert.Equal(8, repository.GetNextDocumentNumber(1, "FZ", new DateTime(2024, 1, 2), new DateTime(2024, 2, 1)));
+            Assert.Equal(8, repository.GetNextDocumentNumber(1, "fz", new DateTime(2024, 1, 2), new DateTime(2024, 2, 1)));
             Assert.Equal(1, repository.GetNextDocumentNumber(1, "FZ", new DateTime(2024, 1, 3), new DateTime(2024, 1, 5)));
         }
     }

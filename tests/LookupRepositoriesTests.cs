@@ -57,11 +57,12 @@ namespace Sage.PL.FK.Api.DAL.Tests
         [Fact]
         public void Countries_AreTheAmxtfkRowsWithFlag202()
         {
-            TestDatabase.Reset("INSERT INTO FK.AMXTFK (id, kod, nazwa, flag) VALUES (1, 'PL', 'Polska', 202), (2, 'DE', 'Niemcy', 202), (3, 'X', 'Polska', 7)");
+            TestDatabase.Reset("INSERT INTO FK.AMXTFK (id, kod, nazwa, flag) VALUES (1, 'PL', 'Polska', 202), (2, 'DE', 'Niemcy', 202), (3, 'X', 'Polska', 7), (4, 'LV', 'Łotwa', 202)");
             var repository = new CountryRepository();
 
-            Assert.Equal(new[] { "PL", "DE" }, repository.GetAll().Select(x => x.Shortcut));
+            Assert.Equal(new[] { "PL", "DE", "LV" }, repository.GetAll().Select(x => x.Shortcut));
             Assert.Equal(2, repository.GetByName("Niemcy").Id);
+            Assert.Equal(4, repository.GetByName("łotwa").Id);
             Assert.Throws<InvalidOperationException>(() => repository.GetByName("Francja"));
             Assert.Throws<InvalidOperationException>(() => repository.GetByName(null));
         }

@@ -30,7 +30,7 @@ CREATE TABLE FK.FROK (
     katalog VARCHAR(13) NOT NULL,
     poczatek DATETIME NOT NULL,
     koniec DATETIME NOT NULL,
-    dlugosc SMALLINT NOT NULL,
+    dlugosc INT NOT NULL,
     zamkniety TINYINT NOT NULL DEFAULT 0,
     mcZamkniety SMALLINT NOT NULL DEFAULT 0,
     schematKosztow SMALLINT NOT NULL DEFAULT 0

@@ -26,7 +26,7 @@ namespace SqlServerStandIn
 
         public void Run(List<string> tokens, Dictionary<string, object> vars)
         {
-            if (tokens.Count > 2 && (TSql.Is(tokens[0], "CREATE") || TSql.Is(tokens[0], "ALTER")) && tokens.Take(4).Any(x => TSql.Is(x, "PROC") || TSql.Is(x, "PROCEDURE")))
+            if (tokens.Count > 2 && TSql.Is(tokens[0], "CREATE") && TSql.Is(tokens[1], "PROCEDURE"))
             {
                 Store(tokens);
                 return;
@@ -50,13 +50,10 @@ namespace SqlServerStandIn
                     }
                 }
                 else if (head == "SET")
-                {
-                    if (assigns)
-                        vars[s[1].Substring(1)] = Scalar(s.Skip(3), vars);
-                }
+                    vars[s[1].Substring(1)] = Scalar(s.Skip(3), vars);
                 else if (head == "SELECT" && assigns)
                     Assign(s, vars);
-                else if (!(head == "CREATE" && TSql.Is(s[1], "SCHEMA")))
+                else
                     Statement(s, vars);
             }
         }
@@ -88,11 +85,7 @@ namespace SqlServerStandIn
                 s.Insert(1, head == "INSERT" ? "INTO" : "FROM");
             var t = TSql.Translate(s);
             if (head == "CREATE" && TSql.Is(t[1], "TABLE"))
-            {
                 t = TSql.Table(t);
-                if (s[2][0] == '#')
-                    temps.Add(s[2]);
-            }
             var r = Execute(t, vars);
             First ??= r;
         }
@@ -143,18 +136,11 @@ namespace SqlServerStandIn
             return c;
         }
 
-        /// <summary>CREATE PROCEDURE name @p type [= default], ... AS [BEGIN] body [END]: kept in the database.</summary>
+        /// <summary>CREATE PROCEDURE schema.name @p type, ... AS [BEGIN] body [END]: kept in the database.</summary>
         private void Store(List<string> t)
         {
-            int at = t.FindIndex(x => TSql.Is(x, "PROC") || TSql.Is(x, "PROCEDURE")) + 1;
-            if (t[at + 1] == ".")
-                at += 2;
-            int body = at + 1;
-            while (!TSql.Is(t[body], "AS"))
-                body = t[body] == "(" ? TSql.Close(t, body) + 1 : body + 1;
-            var parameters = t.GetRange(at + 1, body - at - 1).ToList();
-            if (parameters.Count > 0 && parameters[0] == "(" && TSql.Close(parameters, 0) == parameters.Count - 1)
-                parameters = parameters.GetRange(1, parameters.Count - 2);
+            int at = 4, body = t.FindIndex(x => TSql.Is(x, "AS"));
+            var parameters = t.GetRange(at + 1, body - at - 1);
             var code = t.Skip(body + 1).ToList();
             if (TSql.Is(code[0], "BEGIN") && TSql.Is(code[code.Count - 1], "END"))
                 code = code.GetRange(1, code.Count - 2);
@@ -165,8 +151,8 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Runs a procedure's body with the arguments (variables or literals, in order or by name) bound to its
-        /// parameters. Temp tables that the body creates are dropped when it ends, as in SQL Server.
+        /// Runs a procedure's body with the arguments (variables, in order) bound to its parameters.
+        /// Temp tables that the body creates are dropped when it ends, as in SQL Server.
         /// </summary>
         private void Call(List<string> s, Dictionary<string, object> vars)
         {
@@ -183,22 +169,9 @@ namespace SqlServerStandIn
             var scope = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var paramTokens = TSql.Tokens(paramText);
             var parameters = TSql.Commas(paramTokens, 0, paramTokens.Count).Where(p => p.Count > 0).ToList();
-            foreach (var p in parameters)
-            {
-                int eq = p.IndexOf("=");
-                scope[p[0].Substring(1)] = eq < 0 ? DBNull.Value : Scalar(p.Skip(eq + 1).Where(x => !TSql.Is(x, "OUTPUT")), scope);
-            }
             var args = TSql.Commas(t, 1, t.Count).Where(a => a.Count > 0).ToList();
             for (int i = 0; i < args.Count; i++)
-            {
-                var a = args[i].Where(x => !TSql.Is(x, "OUTPUT") && !TSql.Is(x, "OUT")).ToList();
-                bool named = a.Count > 2 && a[0][0] == '@' && a[1] == "=";
-                string name = named ? a[0].Substring(1) : parameters[i][0].Substring(1);
-                var value = named ? a.Skip(2).ToList() : a;
-                scope[name] = value.Count == 1 && value[0][0] == '@'
-                    ? (vars.TryGetValue(value[0].Substring(1), out var v) ? v : DBNull.Value)
-                    : Scalar(value, vars);
-            }
+                scope[parameters[i][0].Substring(1)] = vars.TryGetValue(args[i][0].Substring(1), out var v) ? v : DBNull.Value;
             int known = temps.Count;
             Run(TSql.Tokens(bodyText), scope);
             foreach (var table in temps.Skip(known).ToList())

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -66,24 +67,26 @@ namespace SqlServerStandIn
             Array.FindIndex(result.Names, n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)) is var i and >= 0 ? i : throw new IndexOutOfRangeException(name);
         public override string GetDataTypeName(int ordinal) => result.Types[ordinal] ?? "";
 
-        public override Type GetFieldType(int ordinal)
+        /// <summary>
+        /// The type of a column read straight from a table is the one SqlClient gives for its declared type;
+        /// INTEGER, REAL and TEXT are the storage classes of computed values (and of identity columns).
+        /// </summary>
+        public override Type GetFieldType(int ordinal) => Declared.TryGetValue(GetDataTypeName(ordinal), out var t) ? t
+            : GetDataTypeName(ordinal) == "INTEGER" ? typeof(long) : GetDataTypeName(ordinal) == "REAL" ? typeof(double) : typeof(string);
+
+        private static readonly Dictionary<string, Type> Declared = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
         {
-            string t = GetDataTypeName(ordinal).Trim('[', ']').Split('(')[0].ToLowerInvariant();
-            return t switch
-            {
-                "int" => typeof(int),
-                "smallint" => typeof(short),
-                "tinyint" => typeof(byte),
-                "bigint" or "integer" => typeof(long),
-                "bit" => typeof(bool),
-                "decimal" or "numeric" or "money" => typeof(decimal),
-                "float" or "real" => typeof(double),
-                "datetime" or "datetime2" or "smalldatetime" or "date" => typeof(DateTime),
-                "uniqueidentifier" => typeof(Guid),
-                "blob" or "varbinary" => typeof(byte[]),
-                _ => typeof(string),
-            };
-        }
+            ["INT"] = typeof(int),
+            ["SMALLINT"] = typeof(short),
+            ["TINYINT"] = typeof(byte),
+            ["BIT"] = typeof(bool),
+            ["DECIMAL"] = typeof(decimal),
+            ["FLOAT"] = typeof(double),
+            ["DATETIME"] = typeof(DateTime),
+            ["DATE"] = typeof(DateTime),
+            ["UNIQUEIDENTIFIER"] = typeof(Guid),
+            ["VARCHAR"] = typeof(string),
+        };
 
         public override bool IsDBNull(int ordinal) => Raw(ordinal) is DBNull;
         public override object GetValue(int ordinal) => IsDBNull(ordinal) ? DBNull.Value : To(Raw(ordinal), GetFieldType(ordinal));
@@ -95,7 +98,11 @@ namespace SqlServerStandIn
             return n;
         }
 
-        private T Get<T>(int ordinal) => (T)To(Raw(ordinal), typeof(T));
+        /// <summary>As SqlClient, a typed getter refuses a table column of another type; computed values are converted.</summary>
+        private T Get<T>(int ordinal) =>
+            Declared.TryGetValue(GetDataTypeName(ordinal), out var declared) && declared != typeof(T)
+                ? throw new InvalidCastException($"Unable to cast object of type '{GetFieldType(ordinal)}' to type '{typeof(T)}'.")
+                : (T)To(Raw(ordinal), typeof(T));
 
         public override bool GetBoolean(int ordinal) => Get<bool>(ordinal);
         public override byte GetByte(int ordinal) => Get<byte>(ordinal);
@@ -110,21 +117,10 @@ namespace SqlServerStandIn
         public override long GetInt64(int ordinal) => Get<long>(ordinal);
         public override string GetString(int ordinal) => Get<string>(ordinal);
 
-        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) =>
-            GetChunk((byte[])Raw(ordinal), dataOffset, buffer, bufferOffset, length);
-        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) =>
-            GetChunk(GetString(ordinal).ToCharArray(), dataOffset, buffer, bufferOffset, length);
+        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) => throw new NotSupportedException();
+        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) => throw new NotSupportedException();
 
-        private static long GetChunk<T>(T[] data, long offset, T[] buffer, int bufferOffset, int length)
-        {
-            if (buffer == null)
-                return data.Length;
-            int n = (int)Math.Max(0, Math.Min(length, data.Length - offset));
-            Array.Copy(data, offset, buffer, bufferOffset, n);
-            return n;
-        }
-
-        /// <summary>Converts a value as SQLite stores it (long, double, string, byte[]) to the type asked for.</summary>
+        /// <summary>Converts a value as SQLite stores it (long, double, string) to the type asked for.</summary>
         internal static object To(object v, Type t)
         {
             if (v.GetType() == t)
@@ -132,7 +128,7 @@ namespace SqlServerStandIn
             if (t == typeof(DateTime))
                 return SqlFunctions.Parse(v);
             if (t == typeof(Guid))
-                return v is byte[] b ? new Guid(b) : Guid.Parse((string)v);
+                return Guid.Parse((string)v);
             if (t == typeof(bool))
                 return v is string s ? s == "1" || bool.Parse(s) : Convert.ToInt64(v, Inv) != 0;
             if (t == typeof(string))
@@ -158,22 +154,27 @@ namespace SqlServerStandIn
 
         private static object Date(object v, Func<DateTime, object> f) => v == null || v is DBNull ? null : f(Parse(v));
 
+        /// <summary>The collation of text columns: Polish order, case-insensitive, as the program's database.</summary>
+        public const string Collation = "Polish_CI_AS";
+
+        private static readonly CompareInfo Polish = CultureInfo.GetCultureInfo("pl-PL").CompareInfo;
+
+        /// <summary>T-SQL LIKE under that collation: % any run, _ one character, letters of any case.</summary>
+        private static object Like(object pattern, object value) => pattern is string p && value is string v
+            ? Regex.IsMatch(v, "^" + Regex.Escape(p).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline)
+            : null;
+
         public static void Register(SqliteConnection c)
         {
+            c.CreateCollation(Collation, (a, b) => Polish.Compare(a, b, CompareOptions.IgnoreCase));
+            c.CreateFunction("like", (object p, object v) => Like(p, v), true);
             c.CreateFunction("getdate", () => Text(DateTime.Now));
             c.CreateFunction("_dt", (object v) => Date(v, Text), true);
-            c.CreateFunction("_d", (object v) => Date(v, d => Text(d.Date)), true);
-            c.CreateFunction("year", (object v) => Date(v, d => (long)d.Year), true);
             c.CreateFunction("month", (object v) => Date(v, d => (long)d.Month), true);
             c.CreateFunction("eomonth", (object v) => Date(v, d => Text(new DateTime(d.Year, d.Month, 1).AddMonths(1).AddDays(-1))), true);
             c.CreateFunction("datefromparts", (long y, long m, long d) => Text(new DateTime((int)y, (int)m, (int)d)), true);
-            c.CreateFunction("dateadd", (string part, long n, object v) => Date(v, d => Text(part switch
-            {
-                "year" or "yy" or "yyyy" => d.AddYears((int)n),
-                "month" or "mm" or "m" => d.AddMonths((int)n),
-                "day" or "dd" or "d" => d.AddDays(n),
-                _ => throw new NotSupportedException("DATEADD " + part),
-            })), true);
+            c.CreateFunction("dateadd", (string part, long n, object v) =>
+                part == "month" ? Date(v, d => Text(d.AddMonths((int)n))) : throw new NotSupportedException("DATEADD " + part), true);
             c.CreateFunction("str", (object v) => v == null || v is DBNull ? null : Math.Round(Convert.ToDouble(v, Inv)).ToString("0", Inv).PadLeft(10), true);
             c.CreateFunction("concat", (object[] a) => string.Concat(a.Select(v => v is DBNull || v == null ? "" : v is double d ? d.ToString("R", Inv) : Convert.ToString(v, Inv))), true);
         }

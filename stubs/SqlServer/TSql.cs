@@ -10,7 +10,7 @@ namespace SqlServerStandIn
     {
         public static readonly HashSet<string> Starters = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "SELECT", "WITH", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "EXEC", "EXECUTE", "CREATE", "DROP", "ALTER",
+            "SELECT", "WITH", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "EXEC", "EXECUTE", "CREATE",
         };
 
         private static readonly HashSet<string> SetOps = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "UNION", "ALL", "EXCEPT", "INTERSECT" };
@@ -22,7 +22,7 @@ namespace SqlServerStandIn
 
         private static readonly HashSet<string> StringFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "LTRIM", "RTRIM", "STR", "CONCAT", "REPLACE",
+            "LTRIM", "STR", "CONCAT", "REPLACE",
         };
 
         private static readonly Regex GuidLiteral = new Regex(@"^'[0-9a-fA-F]{8}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{12}'$");
@@ -287,27 +287,14 @@ namespace SqlServerStandIn
             {
                 case "int":
                 case "smallint":
-                case "bigint":
-                case "tinyint":
                 case "bit":
                     return Cast("INTEGER");
                 case "decimal":
-                case "numeric":
-                case "money":
-                case "float":
-                case "real":
-                    int comma = type.IndexOf(",");
-                    return comma < 0 ? Cast("REAL") : new[] { "ROUND", "(" }.Concat(Cast("REAL")).Concat(new[] { ",", type[comma + 1], ")" });
+                    return new[] { "ROUND", "(" }.Concat(v).Concat(new[] { ",", type[type.IndexOf(",") + 1], ")" });
                 case "datetime":
-                case "datetime2":
                 case "smalldatetime":
                     return new[] { "_dt", "(" }.Concat(v).Append(")");
-                case "date":
-                    return new[] { "_d", "(" }.Concat(v).Append(")");
                 case "varchar":
-                case "nvarchar":
-                case "char":
-                case "nchar":
                     return Cast("TEXT");
                 default:
                     return new[] { "(" }.Concat(v).Append(")");
@@ -318,12 +305,12 @@ namespace SqlServerStandIn
         private static void SelectList(List<string> t, int at)
         {
             int k = at + 1;
-            if (k < t.Count && (Is(t[k], "DISTINCT") || Is(t[k], "ALL")))
+            if (k < t.Count && Is(t[k], "DISTINCT"))
                 k++;
             if (k < t.Count && Is(t[k], "TOP"))
             {
-                int last = t[k + 1] == "(" ? Close(t, k + 1) : k + 1;
-                var n = t[k + 1] == "(" ? t.GetRange(k + 2, last - k - 2) : new List<string> { t[k + 1] };
+                int last = Close(t, k + 1);
+                var n = t.GetRange(k + 2, last - k - 2);
                 int end = last + 1, depth = 0;
                 for (; end < t.Count; end++)
                 {
@@ -355,33 +342,25 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>CREATE TABLE: an INT IDENTITY key becomes INTEGER PRIMARY KEY; (max), CLUSTERED and the like go.</summary>
+        /// <summary>
+        /// CREATE TABLE: an INT IDENTITY key gives out no id twice (AUTOINCREMENT), and VARCHAR columns
+        /// compare, sort and group in Polish order, ignoring case.
+        /// </summary>
         public static List<string> Table(List<string> t)
         {
-            t.RemoveAll(x => Is(x, "CLUSTERED") || Is(x, "NONCLUSTERED"));
-            for (int i = 0; i + 2 < t.Count; i++)
-            {
-                if (t[i] == "(" && Is(t[i + 1], "max") && t[i + 2] == ")")
-                    t.RemoveRange(i, 3);
-            }
-            if (t[2].StartsWith("\"#", StringComparison.Ordinal))
-                t.Insert(1, "TEMP");
             int open = t.IndexOf("(");
             var columns = Commas(t, open + 1, Close(t, open));
-            var identity = columns.FirstOrDefault(c => c.Any(x => Is(x, "IDENTITY")));
-            if (identity != null)
+            foreach (var column in columns)
             {
-                int at = identity.FindIndex(x => Is(x, "IDENTITY"));
-                identity.RemoveRange(at, identity[at + 1] == "(" ? Close(identity, at + 1) - at + 1 : 1);
-                identity[1] = "INTEGER";
-                if (identity[2] == "(")
-                    identity.RemoveRange(2, Close(identity, 2) - 1);
-                var key = columns.FirstOrDefault(c => c != identity && c.Any(x => Is(x, "PRIMARY")));
-                if (!identity.Any(x => Is(x, "PRIMARY")) && key != null && key.Count(x => x == ",") == 0)
+                int at = column.FindIndex(x => Is(x, "IDENTITY"));
+                if (at > 0)
                 {
-                    columns.Remove(key);
-                    identity.AddRange(new[] { "PRIMARY", "KEY" });
+                    column.RemoveRange(at, Close(column, at + 1) - at + 1);
+                    column[1] = "INTEGER";
+                    column.Add("AUTOINCREMENT");
                 }
+                else if (Is(column[1], "VARCHAR"))
+                    column.AddRange(new[] { "COLLATE", SqlFunctions.Collation });
             }
             var res = t.GetRange(0, open + 1);
             res.AddRange(columns.SelectMany((c, i) => i == 0 ? c : c.Prepend(",")));
