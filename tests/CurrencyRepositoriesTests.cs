@@ -136,6 +136,8 @@ namespace Sage.PL.FK.Api.DAL.Tests
             Assert.Equal(new object[] { new DateTime(2024, 3, 2), "USD", "A/2", 3.8m, 4m, 3.9m, null }, new[] { "Date", "Currency", "TableName", "BuyingRate", "SellingRate", "AverageRate", "Remarks" }.Select(x => row[x]));
             using var ctx = new WorkingContext();
             Assert.Equal(new[] { 2, 3 }, dynamicRates.GetCurrencyRatesQueryable(ctx).Where(x => x.Currency == "USD").Select(x => x.Id));
+            var march = dynamicRates.GetCurrencyRatesQueryable(ctx).Where(x => x.Date.Year == 2024 && x.Date.Month == 3 && x.Date.Day <= 2 && x.BuyingRate < 4m);
+            Assert.Equal(new[] { 3 }, march.OrderBy(x => x.Id).Skip(1).Take(1).Select(x => x.Id));
         }
     }
 }

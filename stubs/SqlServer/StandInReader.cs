@@ -175,6 +175,8 @@ namespace SqlServerStandIn
             c.CreateFunction("datefromparts", (long y, long m, long d) => Text(new DateTime((int)y, (int)m, (int)d)), true);
             c.CreateFunction("dateadd", (string part, long n, object v) =>
                 part == "month" ? Date(v, d => Text(d.AddMonths((int)n))) : throw new NotSupportedException("DATEADD " + part), true);
+            c.CreateFunction("datepart", (string part, object v) => Date(v, d => (long)(part == "year" ? d.Year : part == "month" ? d.Month : part == "day" ? d.Day
+                : throw new NotSupportedException("DATEPART " + part))), true);
             c.CreateFunction("str", (object v) => v == null || v is DBNull ? null : Math.Round(Convert.ToDouble(v, Inv)).ToString("0", Inv).PadLeft(10), true);
             c.CreateFunction("concat", (object[] a) => string.Concat(a.Select(v => v is DBNull || v == null ? "" : v is double d ? d.ToString("R", Inv) : Convert.ToString(v, Inv))), true);
         }

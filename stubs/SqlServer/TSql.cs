@@ -225,9 +225,16 @@ namespace SqlServerStandIn
                     t.RemoveRange(i, c - i + 1);
                     t.InsertRange(i, Conversion(type, value));
                 }
-                else if (call && u == "DATEADD")
+                else if (call && (u == "DATEADD" || u == "DATEPART"))
                 {
                     t[i + 2] = "'" + t[i + 2].ToLowerInvariant() + "'";
+                }
+                else if (u == "OFFSET" && i + 3 < t.Count && Is(t[i + 3], "FETCH"))
+                {
+                    // OFFSET n ROWS FETCH NEXT m ROWS ONLY is SQLite's LIMIT m OFFSET n.
+                    var limit = new[] { "LIMIT", t[i + 5], "OFFSET", t[i + 1] };
+                    t.RemoveRange(i, 8);
+                    t.InsertRange(i, limit);
                 }
                 else if (u == "SELECT")
                 {
@@ -290,7 +297,7 @@ namespace SqlServerStandIn
                 case "bit":
                     return Cast("INTEGER");
                 case "decimal":
-                    return new[] { "ROUND", "(" }.Concat(v).Concat(new[] { ",", type[type.IndexOf(",") + 1], ")" });
+                    return new[] { "ROUND", "(" }.Concat(v).Concat(new[] { ",", type.Contains(",") ? type[type.IndexOf(",") + 1] : "0", ")" });
                 case "datetime":
                 case "smalldatetime":
                     return new[] { "_dt", "(" }.Concat(v).Append(")");
