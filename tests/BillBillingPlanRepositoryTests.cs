@@ -121,7 +121,7 @@ namespace Sage.PL.FK.Api.DAL.Tests
 
             Assert.Equal(BillBillingPlanResult.ValidationFailed, repository.BillInstallmentPeriod(new List<BillingPlanId> { withDocument }, March, "RMK", type));
 
-            Assert.Equal(new[] { "Kontrola poprawności dokumentu: 0/1" }, asked);
+            Assert.Equal(new[] { "Kontrola poprawności dokumentu: 1/0" }, asked);
             Assert.Empty(itg.Documents);
             Assert.Equal("0 2", Settled("rozliczeniaMiedzyokr"));
 

@@ -51,17 +51,25 @@ namespace Sage.PL.FK.Api.DAL.Tests
                     new CurrencyRate { Id = 1, Date = date, Currency = "EUR", TableName = "A/9", BuyingRate = 4.5m, SellingRate = 4.6m, Remarks = "r" },
                     new CurrencyRate { Date = date, Currency = "USD", BuyingRate = 1 },
                     new CurrencyRate { Date = date, Currency = "USD", BuyingRate = 3.95m, AverageRate = 4, Remarks = "korekta" },
+                    new CurrencyRate { Id = 2, Date = date, Currency = "GBP", BuyingRate = 5m },
                 });
                 Assert.Empty(events);
                 outer.Complete();
             }
 
             Assert.Equal(new[] { 4 }, events.Single().Added);
-            Assert.Equal(new[] { 1 }, events.Single().Modified);
+            Assert.Equal(new[] { 1, 2 }, events.Single().Modified);
+            Assert.Equal("GBP", ScriptLoader.Scalar("SELECT Currency FROM FK.ExchangeRates WHERE Id = 2"));
             Assert.Equal(4.5m, Convert.ToDecimal(ScriptLoader.Scalar("SELECT BuyingRate FROM FK.ExchangeRates WHERE Id = 1")));
             Assert.Equal("A/9", ScriptLoader.Scalar("SELECT TableName FROM FK.ExchangeRates WHERE Id = 1"));
             Assert.Equal(3.95m, Convert.ToDecimal(ScriptLoader.Scalar("SELECT SUM(BuyingRate) FROM FK.ExchangeRates WHERE Currency = 'USD' AND Date = '20240301' AND Remarks = 'korekta'")));
             Assert.Equal(4L, ScriptLoader.Scalar("SELECT COUNT(*) FROM FK.ExchangeRates"));
+
+            using (new TransactionScope())
+            {
+                repository.Save(new[] { new CurrencyRate { Id = 1, Date = date, Currency = "EUR", BuyingRate = 4.7m } });
+            }
+            Assert.Single(events);
         }
 
         [Fact]
@@ -80,6 +88,12 @@ namespace Sage.PL.FK.Api.DAL.Tests
             repository.Delete(new[] { 3 });
             repository.Save(new[] { new CurrencyRate { Date = new DateTime(2024, 3, 4), Currency = "EUR", BuyingRate = 4.2m } });
             Assert.Equal(new[] { 4 }, events.Last().Added);
+
+            using (new TransactionScope())
+            {
+                repository.Delete(new[] { 4 });
+            }
+            Assert.Equal(3, events.Count);
         }
 
         [Fact]

@@ -49,6 +49,8 @@ namespace Sage.PL.FK.Api.DAL.Tests
             Assert.Equal(months, repository.GetAllPeriodsForYear(2).Select(x => $"{x.Id} {x.Name}"));
             Assert.Equal(months, repository.GetAllPeriodsForYearContainingTerm(2025, 2).Select(x => $"{x.Id} {x.Name}"));
             Assert.Equal((2, "2024"), (repository.GetYearForTerm(2025, 3).Id, repository.GetYearForTerm(2025, 3).Name));
+            Assert.Null(repository.GetYearForTerm(2030, 1));
+            Assert.Empty(repository.GetAllPeriodsForYearContainingTerm(2030, 1));
             Assert.Equal(Tuple.Create(new DateTime(2024, 4, 1), new DateTime(2025, 3, 31)), repository.GetPeriodsBordersForYear(2));
             dates.Year = 1;
             Assert.Equal(Tuple.Create(new DateTime(2023, 1, 1), new DateTime(2023, 12, 31)), repository.GetPeriodsBordersForYear(-1));

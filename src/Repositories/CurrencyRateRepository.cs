@@ -51,9 +51,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                     {
                         if (itemToSave.Id > 0)
                         {
-                            // The match requires both Id and currency, so a rate whose currency
-                            // differs from the stored one is not found here.
-                            CurrencyRate itemToModify = context.CurrencyRates.Where(x => x.Id == itemToSave.Id && x.Currency == itemToSave.Currency).FirstOrDefault();
+                            CurrencyRate itemToModify = context.CurrencyRates.Where(x => x.Id == itemToSave.Id).FirstOrDefault();
                             itemToModify.Date = itemToSave.Date;
                             itemToModify.Currency = itemToSave.Currency;
                             itemToModify.TableName = itemToSave.TableName;
@@ -74,7 +72,13 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                 }
                 // Subscribers are told only once the whole transaction finishes, so they never see
                 // rates that a caller's outer scope later rolls back.
-                Transaction.Current.TransactionCompleted += (sender, e) => eventAggregator.GetEvent<CompositePresentationEvent<CurrencyRateModifiedEvent>>().Publish(new CurrencyRateModifiedEvent(addedRates.Select(x => x.Id).ToList(), modifiedRates, new List<int>()));
+                Transaction.Current.TransactionCompleted += (sender, e) =>
+                {
+                    if (e.Transaction.TransactionInformation.Status == TransactionStatus.Committed)
+                    {
+                        eventAggregator.GetEvent<CompositePresentationEvent<CurrencyRateModifiedEvent>>().Publish(new CurrencyRateModifiedEvent(addedRates.Select(x => x.Id).ToList(), modifiedRates, new List<int>()));
+                    }
+                };
 
                 scope.Complete();
             }
@@ -82,7 +86,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
 
         /// <summary>
         /// This overload opens no scope of its own and publishes no change event; entries without a
-        /// positive Id are skipped.
+        /// positive Id, or with no stored rate of that Id and currency, are skipped.
         /// </summary>
         public void Delete(IEnumerable<CurrencyRate> currencyRates)
         {
@@ -93,7 +97,10 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                     if (itemToDelete.Id > 0)
                     {
                         CurrencyRate item = context.CurrencyRates.Where(x=>x.Id == itemToDelete.Id && x.Currency == itemToDelete.Currency).FirstOrDefault();
-                        context.CurrencyRates.Remove(item);
+                        if (item != null)
+                        {
+                            context.CurrencyRates.Remove(item);
+                        }
                     }
                 }
                 context.SaveChanges();
@@ -123,7 +130,13 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                     }
                     context.SaveChanges();
                 }
-                Transaction.Current.TransactionCompleted += (sender, e) => eventAggregator.GetEvent<CompositePresentationEvent<CurrencyRateModifiedEvent>>().Publish(new CurrencyRateModifiedEvent(new List<int>(), new List<int>(), currencyRatesIds));
+                Transaction.Current.TransactionCompleted += (sender, e) =>
+                {
+                    if (e.Transaction.TransactionInformation.Status == TransactionStatus.Committed)
+                    {
+                        eventAggregator.GetEvent<CompositePresentationEvent<CurrencyRateModifiedEvent>>().Publish(new CurrencyRateModifiedEvent(new List<int>(), new List<int>(), currencyRatesIds));
+                    }
+                };
                 scope.Complete();
             }
         }

@@ -115,7 +115,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
         {
             using (var context = new FkApiDbContext())
             {
-                context.Database.ExecuteSqlCommand($"Delete from FK.TABEXC {(subquery != null ? " where " + subquery : "")}");
+                context.Database.ExecuteSqlCommand($"Delete from FK.TABEXC {(!string.IsNullOrEmpty(subquery) ? " where " + subquery : "")}");
             }
         }
 

@@ -113,15 +113,15 @@ namespace Sage.PL.FK.Api.DAL.Repositories
         {
             using (FkApiDbContext context = new FkApiDbContext())
             {
-                // The variables stay NULL when no year contains the first day of the month, so one
-                // row of nulls is still returned. The columns are named after the KeyValueDTO
+                // The variables stay NULL when no year contains the first day of the month, so no
+                // row is returned and the result is null. The columns are named after the KeyValueDTO
                 // properties, because SqlQuery maps them by name.
                 var sql = @"
                     DECLARE @id INT
                     DECLARE @yearName VARCHAR(13)
                     SELECT @id = [rokId], @yearName = [katalog] FROM [fk].[FROK]
                     WHERE [poczatek] <= CAST(datefromparts(@year, @month, 1) as datetime) AND [koniec] >= CAST(datefromparts(@year, @month, 1) as datetime)
-                    SELECT @id AS Id, @yearName AS Name";
+                    SELECT @id AS Id, @yearName AS Name WHERE @id IS NOT NULL";
 
                 return context.Database.SqlQuery<KeyValueDTO>(sql, new System.Data.SqlClient.SqlParameter("year", year), new System.Data.SqlClient.SqlParameter("month", month)).FirstOrDefault();
             }
@@ -177,7 +177,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
             using (FkApiDbContext context = new FkApiDbContext())
             {
                 // This is the same month list as GetAllPeriodsForYear, but the year is found by
-                // the first day of the given month.
+                // the first day of the given month. The list is empty when no year contains it.
                 var sql = @"
                     DECLARE @start DATE
                     DECLARE @end DATE
@@ -188,7 +188,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                     ;WITH months(DATE)
                     AS
                     (
-                        SELECT @start
+                        SELECT @start WHERE @start IS NOT NULL
                         UNION ALL
                         SELECT DATEADD(month, 1, DATE)
                         FROM months

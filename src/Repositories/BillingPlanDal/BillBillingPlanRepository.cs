@@ -987,11 +987,11 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
             {
                 for (int i = 0; i < errors.Count(); i++)
                 {
-                    if (errors.Type(i) == warning)
+                    if (errors.Type(i) == error)
                     {
                         listFatalErrors.Add(errors.Description[i]);
                     }
-                    else if (errors.Type(i) == error)
+                    else if (errors.Type(i) == warning)
                     {
                         listErrors.Add(errors.Description[i]);
                     }

@@ -45,9 +45,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
     {
       using RmkDbContext context = new();
       BillingPlanCreationShowAllAccountsDbo result = context.BillingPlanCreationShowAllAccountsDbos.SqlQuery(string.Format(SqlResources.BillingPlanCreationShowAllAccounts, yearId)).FirstOrDefault();
-      // If the query returns no row, result is null and this line throws, so null is never
-      // returned for a missing row.
-      return result.Allow;
+      return result?.Allow;
     }
 
     public IEnumerable<DocumentRecord> GetAllWithAcountsForYear(short yearId, bool allowDictionary)
