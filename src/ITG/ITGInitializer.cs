@@ -65,13 +65,13 @@ namespace Sage.PL.FK.Api.DAL.ITG
                 return;
             }
 
-            BtDatabase obj = null;
+            BtDatabase database = null;
 
             try
             {
-                obj = new BtDatabaseClass();
+                database = new BtDatabaseClass();
 
-                obj.ErrorMode = ErrorModeType.ErrorModeManaged;
+                database.ErrorMode = ErrorModeType.ErrorModeManaged;
 
                 // identyfikacja użytkownika
 
@@ -85,39 +85,39 @@ namespace Sage.PL.FK.Api.DAL.ITG
                 {
                     // uwaga: W przypadku autentykacji przez Windows User nie jest używany, ID użytkownika jest automatycznie pobierane przez sterownik ODBC
 
-                    obj.Open(strOpenParam, string.Empty, string.Empty);
+                    database.Open(strOpenParam, string.Empty, string.Empty);
                 }
                 else
                 {
 
                     string userToken = loginService.GetUserToken();
-                    obj.Open(strOpenParam, currentUser.Login, userToken);
+                    database.Open(strOpenParam, currentUser.Login, userToken);
                 }
 
                 // Open does not throw on failure; only an IsOpen result of zero or below shows the
                 // failure, so it is checked here.
-                if (obj.IsOpen() <= 0)
+                if (database.IsOpen() <= 0)
                 {
                     string msg = "Obiekt integracji FK nie został prawidłowo zainicjowany.";
-                    if (!string.IsNullOrEmpty(obj.ErrorDesc))
+                    if (!string.IsNullOrEmpty(database.ErrorDesc))
                     {
                         // The error text is appended directly, with no separator.
-                        msg += obj.ErrorDesc;
+                        msg += database.ErrorDesc;
                     }
                     throw new Exception(msg);
                 }
 
                 // ok, przepisanie
 
-                itg = obj;
+                itg = database;
             }
             catch (Exception)
             {
                 // A failed or half-opened object is released here so the COM reference is not
                 // leaked; the exception is then rethrown to the caller.
-                if (obj != null && Marshal.IsComObject(obj))
+                if (database != null && Marshal.IsComObject(database))
                 {
-                    Marshal.ReleaseComObject(obj);
+                    Marshal.ReleaseComObject(database);
                 }
 
                 throw;

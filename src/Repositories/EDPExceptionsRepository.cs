@@ -17,8 +17,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
         {
             using (var context = new FkApiDbContext())
             {
-                var set = context.Set<EDPExceptionDTO>().FirstOrDefault(x => x.Id == id);
-                return set;
+                return context.Set<EDPExceptionDTO>().FirstOrDefault(x => x.Id == id);
             }
         }
 
@@ -105,8 +104,8 @@ namespace Sage.PL.FK.Api.DAL.Repositories
         {
             using (var context = new FkApiDbContext())
             {
-                var set = context.Set<EDPExceptionDTO>().First(x => x.Id == id);
-                context.Set<EDPExceptionDTO>().Remove(set);
+                var edpException = context.Set<EDPExceptionDTO>().First(x => x.Id == id);
+                context.Set<EDPExceptionDTO>().Remove(edpException);
                 context.SaveChanges();
             }
         }
@@ -123,14 +122,14 @@ namespace Sage.PL.FK.Api.DAL.Repositories
         {
             using (var context = new FkApiDbContext())
             {
-                var set = context.Set<EDPExceptionDTO>().Where(e => e.Id == item.Id).FirstOrDefault();
-                if (set == null)
+                var existing = context.Set<EDPExceptionDTO>().Where(e => e.Id == item.Id).FirstOrDefault();
+                if (existing == null)
                 {
                     context.Set<EDPExceptionDTO>().Add(item);
                 }
                 else
                 {
-                    context.Entry(set).CurrentValues.SetValues(item);
+                    context.Entry(existing).CurrentValues.SetValues(item);
                 }
                 context.SaveChanges();
             }

@@ -276,11 +276,11 @@ namespace Sage.PL.FK.Api.DAL.Repositories
 
         public bool IsCostSchemaForAutomaticAccountsInCurrentYear()
         {
-            var currentYId = this.dateProvider.GetCurrentYearId();
+            var currentYearId = this.dateProvider.GetCurrentYearId();
             using (FkApiDbContext context = new FkApiDbContext())
             {
                 // First throws when the current year id has no row.
-                var year = context.FinancialYears.First(x => x.rokId == currentYId);
+                var year = context.FinancialYears.First(x => x.rokId == currentYearId);
 
                 var result = year.CostSchema;
                 if (BillingPlan.CostSchemaIdsForAutomaticAccounts.Contains(result))

@@ -202,11 +202,11 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
 
                             // Split numbers start at 2 for the second row of a group, because
                             // NewPosition uses split 0 for the debit and split 1 for the credit.
-                            int strona = 1;
+                            int rozbicie = 1;
                             foreach (BillingPlanInstallmentPeriodItemForBillingWithDocument item in
                                      group.Skip(1))
                             {
-                                strona++;
+                                rozbicie++;
                                 NewDivision(
                                     item.zapisRozliczSynt,
                                     item.zapisRozliczPoz1,
@@ -218,7 +218,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                                     item.tresc,
                                     ref dok,
                                     posNr,
-                                    strona,
+                                    rozbicie,
                                     item.strona == 1 ? Consts.HaveSide : Consts.DueSide,
                                     hasAdditionalAutomaticRecords,
                                     dimensionedItemsForDocumentCreation);
@@ -296,10 +296,10 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                                 installmentPeriod,
                                 first.BillingPlanId));
 
-                            int strona = 1;
+                            int rozbicie = 1;
                             foreach (BillingPlanInstallmentPeriodItemForBillingBaseWithoutDocument item in group.Skip(1))
                             {
-                                strona++;
+                                rozbicie++;
                                 NewDivision(
                                     item.zapisRozliczSynt,
                                     item.zapisRozliczPoz1,
@@ -311,7 +311,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                                     item.tresc,
                                     ref dok,
                                     posNr,
-                                    strona,
+                                    rozbicie,
                                     item.strona == 1 ? Consts.HaveSide : Consts.DueSide,
                                     hasAdditionalAutomaticRecords,
                                     dimensionedItemsForDocumentCreation);
@@ -420,11 +420,11 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
 
             // Rows without a creation document are keyed by BillingPlanId alone, so the update
             // filters on the GUID, the date and korekta = 0.
-            foreach ((int zapisTworzIdDlaRozliczen, _, _, Guid billingPlanId) in billingIdsWithoutDocs)
+            foreach ((int zapisRozliczIdDlaRozliczen, _, _, Guid billingPlanId) in billingIdsWithoutDocs)
             {
                 var query =
                     "UPDATE [FK].[RMK_RozliczeniaMiedzyokrBezDokumentu] " +
-                    $"SET zapisRozliczIdDlaRozliczen = {zapisTworzIdDlaRozliczen}, dokRozliczBufor = 1, dokRozliczId = {dokRozliczId}, dokRozliczRokId = {dokRozliczRokId} " +
+                    $"SET zapisRozliczIdDlaRozliczen = {zapisRozliczIdDlaRozliczen}, dokRozliczBufor = 1, dokRozliczId = {dokRozliczId}, dokRozliczRokId = {dokRozliczRokId} " +
                     $"WHERE data = cast('{installmentPeriod:yyyyMMdd}' as smallDateTime) AND BillingPlanId = '{billingPlanId}' AND korekta = 0";
 
                 dbContext.Database.ExecuteSqlCommand(query);
@@ -870,13 +870,13 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
         /// </summary>
         private Tuple<int, int, int, int, int, int> GetAccountFromList(IList<int> list)
         {
-            int sytn = list[0];
+            int synt = list[0];
             int p1 = list.Count >= 2 ? list[1] : 0;
             int p2 = list.Count >= 3 ? list[2] : 0;
             int p3 = list.Count >= 4 ? list[3] : 0;
             int p4 = list.Count >= 5 ? list[4] : 0;
             int p5 = list.Count == 6 ? list[5] : 0;
-            return new Tuple<int, int, int, int, int, int>(sytn, p1, p2, p3, p4, p5);
+            return new Tuple<int, int, int, int, int, int>(synt, p1, p2, p3, p4, p5);
         }
 
         /// <summary>

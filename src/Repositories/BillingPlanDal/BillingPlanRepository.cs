@@ -578,7 +578,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 var firstItem = periodItem.FirstOrDefault();
                 int? dokRozliczId = firstItem.dokRozliczId;
                 short? dokRozliczRokId = firstItem.dokRozliczRokId;
-                int? dokTworzId = firstItem.zapisRozliczIdDlaRozliczen;
+                int? zapisRozliczIdDlaRozliczen = firstItem.zapisRozliczIdDlaRozliczen;
                 List<BillingPlanInstallmentPeriodItem> periodItems = periodItem.Select(
                     x => new BillingPlanInstallmentPeriodItem(
                         new DocumentAccount(new int[]
@@ -598,7 +598,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 // an empty billing document.
                 if (dokRozliczId.HasValue)
                 {
-                    installmentPeriodBillingDocument = InstallmentPeriodBillingDocument.OfValues(dokRozliczId.Value, dokTworzId.Value, dokRozliczRokId.Value);
+                    installmentPeriodBillingDocument = InstallmentPeriodBillingDocument.OfValues(dokRozliczId.Value, zapisRozliczIdDlaRozliczen.Value, dokRozliczRokId.Value);
                 }
                 else
                 {
