@@ -40,7 +40,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                         new SqlParameter("next", nextNumber), 
                         new SqlParameter("sygnatura", signature), 
                         new SqlParameter("all", all),
-                        new SqlParameter("sort", (int)sort)
+                        new SqlParameter("sort", sort)
                     )
                     .FirstOrDefault();
             }

@@ -282,8 +282,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
                 // First throws when the current year id has no row.
                 var year = context.FinancialYears.First(x => x.rokId == currentYearId);
 
-                var result = year.CostSchema;
-                if (BillingPlan.CostSchemaIdsForAutomaticAccounts.Contains(result))
+                if (BillingPlan.CostSchemaIdsForAutomaticAccounts.Contains(year.CostSchema))
                     return true;
                 else
                     return false;

@@ -194,7 +194,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                             // order.
                             result.Add((
                                 idDlaRozliczen,
-                                (byte)1,
+                                1,
                                 installmentPeriod,
                                 first.dokTworzId,
                                 first.dokTworzRokId,
@@ -259,11 +259,9 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
 
                             additional.AddRange(additionalList);
 
-                            var tresc = first.tresc;
-
                             foreach (RMK_BillingPlanInstallmentAdditionalAccountDbo item in additionalList)
                             {
-                                item.Description = tresc;
+                                item.Description = first.tresc;
                             }
 
                             bool hasAdditionalAutomaticRecords = HasAdditionalAutomaticRecords(additionalList);
@@ -283,7 +281,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                                 first.zapisRozliczPoz5,
                                 first.kwota,
                                 first.kwotaTworz,
-                                tresc,
+                                first.tresc,
                                 ref dok,
                                 first.strona,
                                 posNr,
@@ -292,7 +290,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
 
                             resultWithoutDocs.Add((
                                 idDlaRozliczen,
-                                (byte)1,
+                                1,
                                 installmentPeriod,
                                 first.BillingPlanId));
 
@@ -330,7 +328,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                     // row selected, with rows with a document taking priority. For a batch with
                     // several plans only that row's values reach the header.
                     BillingPlanInstallmentPeriodItemForBillingBase firstItem = !billingIdsWithDocs.Any()
-                        ? (BillingPlanInstallmentPeriodItemForBillingBase)billingIdsWithoutDocs.FirstOrDefault()
+                        ? billingIdsWithoutDocs.FirstOrDefault()
                         : billingIdsWithDocs.FirstOrDefault();
 
                     // Automatic entries go after all plan positions and on-demand entries after
@@ -387,7 +385,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                         Marshal.ReleaseComObject(dok);
                     }
                 }
-            };
+            }
         }
 
         /// <summary>
@@ -701,7 +699,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 // Additional records carry either a BillingPlanId or the full creation-record key.
                 // Without the GUID, all three key fields must be set, or .Value throws.
                 RmkPlanId planId = !additionalRecord.BillingPlanId.HasValue
-                    ? (RmkPlanId)new RmkPlanDocumentId(additionalRecord.dokTworzRokId.Value, additionalRecord.dokTworzId.Value, additionalRecord.zapisTworzIdDlaRozliczen.Value)
+                    ? new RmkPlanDocumentId(additionalRecord.dokTworzRokId.Value, additionalRecord.dokTworzId.Value, additionalRecord.zapisTworzIdDlaRozliczen.Value)
                     : new RmkPlanGuid(additionalRecord.BillingPlanId.Value);
 
                 var dimensionedItemsForDocumentCreation = dimensionedItems.Where(x => x.ParentId.CompareTo(planId) == 0);

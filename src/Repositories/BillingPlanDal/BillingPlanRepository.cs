@@ -56,10 +56,10 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                     RMK_BillingPlanInstallmentAdditionalAccountDbo additionalAccount = new RMK_BillingPlanInstallmentAdditionalAccountDbo()
                     {
                         PeriodMonthAndYear = monthAndYear,
-                        BillingPlanId = isWithoutCreationDocument ? (Guid?)billingPlanId : (Guid?)null,
-                        dokTworzId = isWithoutCreationDocument ? (int?)null : (int?)dokTworzId,
-                        zapisTworzIdDlaRozliczen = isWithoutCreationDocument ? (int?)null : (int?)zapisTworzIdDlaRozliczen,
-                        dokTworzRokId = isWithoutCreationDocument ? (short?)null : (short?)dokTworzRokId,
+                        BillingPlanId = isWithoutCreationDocument ? billingPlanId : null,
+                        dokTworzId = isWithoutCreationDocument ? null : dokTworzId,
+                        zapisTworzIdDlaRozliczen = isWithoutCreationDocument ? null : zapisTworzIdDlaRozliczen,
+                        dokTworzRokId = isWithoutCreationDocument ? null : dokTworzRokId,
                         DueCost = (double)item.DueCost,
                         DueAccount = item.DueAccount,
                         HaveCost = (double)item.HaveCost,
@@ -74,10 +74,10 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                     RMK_BillingPlanInstallmentAdditionalAccountDbo additionalAccount = new RMK_BillingPlanInstallmentAdditionalAccountDbo()
                     {
                         PeriodMonthAndYear = monthAndYear,
-                        BillingPlanId = isWithoutCreationDocument ? (Guid?)billingPlanId : (Guid?)null,
-                        dokTworzId = isWithoutCreationDocument ? (int?)null : (int?)dokTworzId,
-                        zapisTworzIdDlaRozliczen = isWithoutCreationDocument ? (int?)null : (int?)zapisTworzIdDlaRozliczen,
-                        dokTworzRokId = isWithoutCreationDocument ? (short?)null : (short?)dokTworzRokId,
+                        BillingPlanId = isWithoutCreationDocument ? billingPlanId : null,
+                        dokTworzId = isWithoutCreationDocument ? null : dokTworzId,
+                        zapisTworzIdDlaRozliczen = isWithoutCreationDocument ? null : zapisTworzIdDlaRozliczen,
+                        dokTworzRokId = isWithoutCreationDocument ? null : dokTworzRokId,
                         DueCost = (double)item.DueCost,
                         DueAccount = item.DueAccount,
                         HaveCost = (double)item.HaveCost,
@@ -170,7 +170,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 else
                 {
                     var allAdditionalAccountsToRemove = dbContext.BillingPlanInstallmentAdditionalAccountDbos.Where(x => x.dokTworzId == billingPlanSnapshot.BillingPlanBillingPlanId.ParentDocumentId
-                    && x.dokTworzRokId == (int)billingPlanSnapshot.BillingPlanBillingPlanId.ParentDocumentYearId
+                    && x.dokTworzRokId == billingPlanSnapshot.BillingPlanBillingPlanId.ParentDocumentYearId
                     && x.zapisTworzIdDlaRozliczen == billingPlanSnapshot.BillingPlanBillingPlanId.RecordDocumentId);
                     dbContext.BillingPlanInstallmentAdditionalAccountDbos.RemoveRange(allAdditionalAccountsToRemove);
                     dbContext.BillingPlanInstallmentAdditionalAccountDbos.AddRange(additionalAcocunts);
@@ -209,9 +209,9 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 {
                     T item = new T();
                     item.BillingPlanId = billingPlanSnapshot.BillingPlanBillingPlanId.Id;
-                    item.BillingPlanCost = (double)((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).Cost.Amount;
-                    item.BillingPlanDate = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).MonthAndYear.Value.ToDateWithoutTime();
-                    item.BillingPlanDescription = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).Description;
+                    item.BillingPlanCost = (double)billingPlanSnapshot.BillingPlanCreationDocument.Cost.Amount;
+                    item.BillingPlanDate = billingPlanSnapshot.BillingPlanCreationDocument.MonthAndYear.Value.ToDateWithoutTime();
+                    item.BillingPlanDescription = billingPlanSnapshot.BillingPlanCreationDocument.Description;
                     item.dokTworzId = dokTworzId;
                     item.dokTworzRokId = dokTworzRokId;
                     item.zapisTworzIdDlaRozliczen = zapisTworzIdDlaRozliczen;
@@ -229,9 +229,9 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                     // The settlement document fields are filled only when the period's billing
                     // document exists; otherwise they stay null, which is what marks a row as
                     // unsettled for UpdateBillingPlan.
-                    item.dokRozliczId = c.c.c.InstallmentPeriodBillingDocument.Exists ? (int?)c.c.c.InstallmentPeriodBillingDocument.DocumentId : null;
-                    item.dokRozliczRokId = c.c.c.InstallmentPeriodBillingDocument.Exists ? (short?)c.c.c.InstallmentPeriodBillingDocument.DocumentYearId : null;
-                    item.zapisRozliczIdDlaRozliczen = c.c.c.InstallmentPeriodBillingDocument.Exists ? (int?)c.c.c.InstallmentPeriodBillingDocument.DocumentRecordId : null;
+                    item.dokRozliczId = c.c.c.InstallmentPeriodBillingDocument.Exists ? c.c.c.InstallmentPeriodBillingDocument.DocumentId : null;
+                    item.dokRozliczRokId = c.c.c.InstallmentPeriodBillingDocument.Exists ? c.c.c.InstallmentPeriodBillingDocument.DocumentYearId : null;
+                    item.zapisRozliczIdDlaRozliczen = c.c.c.InstallmentPeriodBillingDocument.Exists ? c.c.c.InstallmentPeriodBillingDocument.DocumentRecordId : null;
                     item.dokRozliczBufor = 0;
                     // The item account is split into a synthetic part and up to five analytic
                     // levels; missing levels are stored as 0. For example, a parsed list of 3
@@ -273,15 +273,15 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
             // One row per correction document, with korekta set to true, so these rows can be
             // separated from instalment items when the plan is read back.
             return billingPlanSnapshot.CorrectionDocuments
-                .Select(x => new { x, ((BillingPlanDocument)x).MonthAndYear })
-                .Select(c => new { c, positionSettledRecords = ((BillingPlanDocument)c.x).DocumentAccount.ParseToCreationRecordsNumber().ToList() })
+                .Select(x => new { x, x.MonthAndYear })
+                .Select(c => new { c, positionSettledRecords = c.x.DocumentAccount.ParseToCreationRecordsNumber().ToList() })
                 .Select(c =>
                 {
                     T item = new T();
                     item.BillingPlanId = billingPlanSnapshot.BillingPlanBillingPlanId.Id;
-                    item.BillingPlanCost = (double)((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).Cost.Amount;
-                    item.BillingPlanDate = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).MonthAndYear.Value.ToDateWithoutTime();
-                    item.BillingPlanDescription = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).Description;
+                    item.BillingPlanCost = (double)billingPlanSnapshot.BillingPlanCreationDocument.Cost.Amount;
+                    item.BillingPlanDate = billingPlanSnapshot.BillingPlanCreationDocument.MonthAndYear.Value.ToDateWithoutTime();
+                    item.BillingPlanDescription = billingPlanSnapshot.BillingPlanCreationDocument.Description;
                     item.dokTworzId = dokTworzId;
                     item.dokTworzRokId = dokTworzRokId;
                     item.zapisTworzIdDlaRozliczen = zapisTworzIdDlaRozliczen;
@@ -294,11 +294,11 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                     item.zapisTworzPoz4 = zapisTworzPoz4;
                     item.zapisTworzPoz5 = zapisTworzPoz5;
                     item.data = c.c.MonthAndYear.Value;
-                    item.kwota = (double)((BillingPlanDocument)c.c.x).Cost.Amount;
-                    item.tresc = ((BillingPlanDocument)c.c.x).Description;
-                    item.dokRozliczId = ((BillingPlanDocument)c.c.x).ParentDocumentId;
-                    item.dokRozliczRokId = ((BillingPlanDocument)c.c.x).DocumentYearId;
-                    item.zapisRozliczIdDlaRozliczen = ((BillingPlanDocument)c.c.x).DocumentRecordId;
+                    item.kwota = (double)c.c.x.Cost.Amount;
+                    item.tresc = c.c.x.Description;
+                    item.dokRozliczId = c.c.x.ParentDocumentId;
+                    item.dokRozliczRokId = c.c.x.DocumentYearId;
+                    item.zapisRozliczIdDlaRozliczen = c.c.x.DocumentRecordId;
                     // Unlike regular items, correction rows store a null settlement buffer.
                     item.dokRozliczBufor = null;
                     item.zapisRozliczSynt = c.positionSettledRecords[0];
@@ -316,17 +316,15 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
 
         /// <summary>
         /// Collects the creation-document values copied into every row of the plan. strona is 1 for
-        /// a debit side and 0 otherwise; stan is 1 for a confirmed plan and 0 otherwise. The casts
-        /// to BillingPlanDocument assume the creation document is of that type and throw an
-        /// InvalidCastException if it is not.
+        /// a debit side and 0 otherwise; stan is 1 for a confirmed plan and 0 otherwise.
         /// </summary>
         private static (int dokTworzId, short dokTworzRokId, int zapisTworzIdDlaRozliczen, short strona, int zapisTworzSynt, int zapisTworzPoz1, int zapisTworzPoz2, int zapisTworzPoz3, int zapisTworzPoz4, int zapisTworzPoz5, byte stan) GetParams(BillingPlan.SimpleBillingPlanSnapshot billingPlanSnapshot)
         {
-            int dokTworzId = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).ParentDocumentId;
-            short dokTworzRokId = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).DocumentYearId;
-            int zapisTworzIdDlaRozliczen = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).DocumentRecordId;
-            short strona = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).DocumentSide.DocumentSideValue == DocumentSideEnum.DEBIT ? (short)1 : (short)0;
-            List<int> zapisTworzPozX = ((BillingPlanDocument)billingPlanSnapshot.BillingPlanCreationDocument).DocumentAccount.ParseToCreationRecordsNumber().ToList();
+            int dokTworzId = billingPlanSnapshot.BillingPlanCreationDocument.ParentDocumentId;
+            short dokTworzRokId = billingPlanSnapshot.BillingPlanCreationDocument.DocumentYearId;
+            int zapisTworzIdDlaRozliczen = billingPlanSnapshot.BillingPlanCreationDocument.DocumentRecordId;
+            short strona = billingPlanSnapshot.BillingPlanCreationDocument.DocumentSide.DocumentSideValue == DocumentSideEnum.DEBIT ? (short)1 : (short)0;
+            List<int> zapisTworzPozX = billingPlanSnapshot.BillingPlanCreationDocument.DocumentAccount.ParseToCreationRecordsNumber().ToList();
             // The creation account uses the same split as item accounts: the first part is
             // required and levels not present become 0.
             int zapisTworzSynt = zapisTworzPozX[0];
@@ -628,10 +626,8 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                         x.DivisionSide))
                         .ToList();
 
-                BillingPlanInstallmentPeriod periodItemItem = BillingPlanInstallmentPeriod.RestoreFrom(periodItem.Key, periodItems, installmentPeriodBillingDocument, automaticAdditionalItems, onDemandAdditionalItems);
-
                 periods.Add(
-                    periodItemItem);
+                    BillingPlanInstallmentPeriod.RestoreFrom(periodItem.Key, periodItems, installmentPeriodBillingDocument, automaticAdditionalItems, onDemandAdditionalItems));
             }
 
             return periods;
