@@ -34,7 +34,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories
             foreach (int select in Enum.GetValues(typeof(Interfaces.Enums.EDPCategory)))
             {
 
-                if (select == 11)
+                if (select == (int)Interfaces.Enums.EDPCategory.Declaration)
                 {
                     continue; //DECLARATION CATEGORY SHOULD BE PROCESSED BY SEPERATE MENHOD
                 }
