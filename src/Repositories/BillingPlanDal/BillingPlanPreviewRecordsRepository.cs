@@ -118,13 +118,13 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
 
                 // Only the top level is padded to three digits. For example, 7 becomes "007", and
                 // deeper levels stay plain, giving full numbers like "007-7-12".
-                var index = string.IsNullOrEmpty(parentNumber) ? selectors[selectorIndex].groupingStep(first).ToString("D3") : selectors[selectorIndex].groupingStep(first).ToString();
+                var accountNumber = string.IsNullOrEmpty(parentNumber) ? selectors[selectorIndex].groupingStep(first).ToString("D3") : selectors[selectorIndex].groupingStep(first).ToString();
                 var dummyRecordMonthsParents = new BillingPlanRecord()
                 {
-                    AccountFullNumber = string.IsNullOrEmpty(parentNumber) ? index : parentNumber + "-" + index,
-                    AccountNumber = index,
+                    AccountFullNumber = string.IsNullOrEmpty(parentNumber) ? accountNumber : parentNumber + "-" + accountNumber,
+                    AccountNumber = accountNumber,
                     ParentAccountNumber = parentNumber,
-                    Account = index + ": " + selectors[selectorIndex].nameSelector(first),
+                    Account = accountNumber + ": " + selectors[selectorIndex].nameSelector(first),
                     DocumentName = null,
                     DocumentId = null,
                     RecordId = null,
@@ -156,7 +156,7 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 result.Add(new List<BillingPlanRecord>() { dummyRecordMonthsParents });
                 // The child prefix must be built the same way as AccountFullNumber above, so
                 // children point at this header's number.
-                result.Add(CreateSubNodes(item, columns, months, (string.IsNullOrEmpty(parentNumber) ? index : parentNumber + "-" + index), selectorIndex + 1));
+                result.Add(CreateSubNodes(item, columns, months, (string.IsNullOrEmpty(parentNumber) ? accountNumber : parentNumber + "-" + accountNumber), selectorIndex + 1));
             });
 
             return result.SelectMany(x => x);
@@ -251,13 +251,14 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
 
         private static void ApplyAdditionalColumns(IEnumerable<DateTime> months, BillingPlanRecord r, List<BillingPlanPreviewInstallmentBase> columnsWithinYear)
         {
-            // ha and du track what remains after billed installments only, while pl and ba track
-            // what remains after all planned installments. For example, HaveBO 1200 with Have
-            // installments of 100 billed and 100 unbilled gives ha 1100 and pl 1000.
-            var ha = (r.HaveBO ?? default);
-            var du = (r.DueBO ?? default);
-            var pl = (r.HaveBO ?? default);
-            var ba = (r.DueBO ?? default);
+            // haveLeft and dueLeft track what remains after billed installments only, while
+            // planHaveLeft and planDueLeft track what remains after all planned installments. For
+            // example, HaveBO 1200 with Have installments of 100 billed and 100 unbilled gives
+            // haveLeft 1100 and planHaveLeft 1000.
+            var haveLeft = (r.HaveBO ?? default);
+            var dueLeft = (r.DueBO ?? default);
+            var planHaveLeft = (r.HaveBO ?? default);
+            var planDueLeft = (r.DueBO ?? default);
             // Corrections are summed regardless of side and are later added to both the Due and
             // the Have closing balances.
             var corrections = columnsWithinYear.Where(x => x.IsCorrection).Sum(x => (decimal)x.Cost);
@@ -270,8 +271,8 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 if (due != null)
                 {
                     r.AddAdditionalField("Wn " + month.ToString("yyyy-MM"), new BusinessLayer.Models.BillingInstallmentCost { Cost = (decimal)due.Cost, IsBilled = due.IsBilled, BillingDocumentId = due.BillingDocumentId, BillingDocumentYearId = due.BillingDocumentYearId == null ? default : (int?)due.BillingDocumentYearId });
-                    ba -= (decimal)(due.Cost ?? 0);
-                    du -= due.IsBilled ? (decimal)(due.Cost ?? 0) : 0;
+                    planDueLeft -= (decimal)(due.Cost ?? 0);
+                    dueLeft -= due.IsBilled ? (decimal)(due.Cost ?? 0) : 0;
                 }
                 else
                 {
@@ -281,8 +282,8 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 if (have != null)
                 {
                     r.AddAdditionalField("Ma " + month.ToString("yyyy-MM"), new BusinessLayer.Models.BillingInstallmentCost { Cost = (decimal)have.Cost, IsBilled = have.IsBilled, BillingDocumentId = have.BillingDocumentId, BillingDocumentYearId = have.BillingDocumentYearId == null ? default : (int?)have.BillingDocumentYearId });
-                    pl -= (decimal)(have.Cost ?? 0);
-                    ha -= have.IsBilled ? (decimal)(have.Cost ?? 0) : 0;
+                    planHaveLeft -= (decimal)(have.Cost ?? 0);
+                    haveLeft -= have.IsBilled ? (decimal)(have.Cost ?? 0) : 0;
                 }
                 else
                 {
@@ -301,8 +302,8 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
                 // The actual closing subtracts only billed installments, and the planned closing
                 // subtracts every installment. For example, DueBO 500, installments 200 billed and
                 // 100 unbilled, and no corrections give DueBZ 300 and PlanDueBZ 200.
-                r.DueBZ = du + corrections;
-                r.PlanDueBZ = ba + corrections;
+                r.DueBZ = dueLeft + corrections;
+                r.PlanDueBZ = planDueLeft + corrections;
             }
 
             if (r.HaveBO == null || r.HaveBO == 0)
@@ -311,8 +312,8 @@ namespace Sage.PL.FK.Api.DAL.Repositories.BillingPlanDal
             }
             else
             {
-                r.HaveBZ = ha + corrections;
-                r.PlanHaveBZ = pl + corrections;
+                r.HaveBZ = haveLeft + corrections;
+                r.PlanHaveBZ = planHaveLeft + corrections;
             }
         }
     }
